@@ -1,0 +1,4 @@
+namespace Pelredex.Authentification
+{
+    public delegate void onAuthAPIEvent(int userId, uint clientId, int subId);
+}

@@ -1,0 +1,14 @@
+using Pelredex.DBService.DBAttributes;
+
+namespace Pelredex.DispatcherAPI.DispatcherDB.DispatcherDBObjects
+{
+    [Contract]
+    class Dialog
+    {
+        [Member]
+        [Key(1, true)]
+        public int DialogId {get; set;}
+        [Member]
+        public DialogStatus DialogStatus {get;set;}
+    }
+}

@@ -1,0 +1,14 @@
+using Pelredex.DBService.DBAttributes;
+
+namespace Pelredex.DispatcherAPI.DispatcherDB.DispatcherDBObjects
+{
+    [Contract]
+    public class DialogInfo<T>
+    {
+        [Key(1, true)]
+        [Member]
+        public int DialogId {get;set;}
+        [Member]
+        public T Info {get;set;}
+    }
+}

@@ -1,0 +1,15 @@
+using Pelredex.DBService.DBAttributes;
+
+namespace Pelredex.DispatcherAPI.DispatcherDB.DispatcherDBObjects
+{
+    [Contract]
+    class UserToSubscriber
+    {
+        [Key(1, false)]
+        [Member]
+        public int UserId { get; set; }
+        [Member]
+        [Key(2, false)]
+        public int SubscriberId { get; set; }
+    }
+}

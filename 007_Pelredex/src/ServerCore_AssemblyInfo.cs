@@ -1,0 +1,10 @@
+using System.Reflection;
+using System.Runtime.CompilerServices;
+
+[assembly: AssemblyTitleAttribute("ServerCore")]
+[assembly: AssemblyVersionAttribute("1.0.0.0")]
+[assembly: AssemblyDescriptionAttribute("")]
+[assembly: AssemblyConfigurationAttribute("")]
+[assembly: AssemblyProductAttribute("ServerCore")]
+[assembly: AssemblyTrademarkAttribute("")]
+[assembly: AssemblyCultureAttribute("")]

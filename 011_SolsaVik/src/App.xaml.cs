@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace SolsaVik
+{
+    public partial class App : Application
+    {
+    }
+}
