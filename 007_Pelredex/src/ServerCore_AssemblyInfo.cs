@@ -8,3 +8,7 @@ using System.Runtime.CompilerServices;
 [assembly: AssemblyProductAttribute("ServerCore")]
 [assembly: AssemblyTrademarkAttribute("")]
 [assembly: AssemblyCultureAttribute("")]
+[assembly: InternalsVisibleToAttribute("ConsoleServer")]
+[assembly: InternalsVisibleToAttribute("PelredexExeHelper")]
+[assembly: InternalsVisibleToAttribute("SolsaVik")]
+[assembly: InternalsVisibleToAttribute("ObdeNix")]

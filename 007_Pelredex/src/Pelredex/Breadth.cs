@@ -4,6 +4,23 @@ using Pelredex.GraphicsModel;
 namespace Pelredex
 {
     /// <summary>
+    /// What a Breadth's value counts: plain pixels (Absolute), a share of a screen dimension, or
+    /// a multiple of a standard font size.
+    /// </summary>
+    public enum BreadthUnit
+    {
+        Absolute = 0,
+        ScreenWidth,
+        ScreenHeight,
+        MinDim,
+        MaxDim,
+        Small,
+        Medium,
+        Large,
+        ExtraLarge
+    }
+
+    /// <summary>
     /// Breadth structure is used for storing some size in device independent way.
     /// Developer may use breadths as Width, Height, "Window UI part Size" and etc.
     /// <para>

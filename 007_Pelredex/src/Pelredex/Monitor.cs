@@ -405,17 +405,17 @@ namespace Pelredex
 				{
 					byte[] buffer = new byte[128];
 					int offset = 0;
-					Buffer.BlockCopy(BitConverter.GetBytes(this._serverId), 0, buffer, offset, sizeof(int));
+					System.Buffer.BlockCopy(BitConverter.GetBytes(this._serverId), 0, buffer, offset, sizeof(int));
 					offset += sizeof(int);
 
 					byte[] stringBuffer = Encoding.Unicode.GetBytes(this._serverKey);
-					Buffer.BlockCopy(BitConverter.GetBytes(stringBuffer.Length), 0, buffer, offset, sizeof(int));
+					System.Buffer.BlockCopy(BitConverter.GetBytes(stringBuffer.Length), 0, buffer, offset, sizeof(int));
 					offset += sizeof(int);
 
-					Buffer.BlockCopy(stringBuffer, 0, buffer, offset, stringBuffer.Length);
+					System.Buffer.BlockCopy(stringBuffer, 0, buffer, offset, stringBuffer.Length);
 					offset += stringBuffer.Length;
 
-					Buffer.BlockCopy(BitConverter.GetBytes(this._directoryVersion), 0, buffer, offset, sizeof(int));
+					System.Buffer.BlockCopy(BitConverter.GetBytes(this._directoryVersion), 0, buffer, offset, sizeof(int));
 					offset += sizeof(int);
 
                     await stream.WriteAsync(buffer, 0, offset);
@@ -897,7 +897,7 @@ namespace Pelredex
 			permissions.AddPermission(socketPermission);
 
 			String appBase = Assembly.GetExecutingAssembly().Location;
-			var lastSlash = appBase.LastIndexOf('\\');
+			var lastSlash = appBase.LastIndexOf(Path.DirectorySeparatorChar);
 			appBase = appBase.Substring(0, lastSlash);
 			AppDomainSetup setup = new AppDomainSetup
 			{
@@ -1200,7 +1200,7 @@ namespace Pelredex
 		        m.Add8((byte) errors);
 		        if (firstConnection && cd.CertificateId != 0 && sandbox != null)
 		        {
-		            m.StartNewSection(Pelredex.Commands.CommandCode.KCmdDirectory);
+		            m.StartNewSection(CommandCode.KCmdDirectory);
 		            m.Add32(0);
 		            m.Add16((ushort)sandbox.LocalDirectory.Count);
                     foreach (var appref in sandbox.LocalDirectory.Values)
@@ -1474,7 +1474,7 @@ namespace Pelredex
             this._logFile = logFile;
 
             AppDomain.CurrentDomain.UnhandledException += this.Domain_UnhandledException;
-            AppDomain.MonitoringIsEnabled = true;
+            try { AppDomain.MonitoringIsEnabled = true; } catch (NotImplementedException) { }
 
 
 		    if (logFile)

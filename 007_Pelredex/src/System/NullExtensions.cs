@@ -4,6 +4,11 @@ namespace System
 {
     public static class NullExtensions
     {
+        /// <summary>
+        /// An int that stands for no value.
+        /// </summary>
+        public const int NULL_INT = -1;
+
         [DebuggerStepThrough]
         public static bool IsNullOrEmpty(this string str)
         {

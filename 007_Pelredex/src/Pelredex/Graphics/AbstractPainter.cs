@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Pelredex.Graphics.Exceptions;
-using Pelredex.Dictionaries;
 using Pelredex.GraphicsModel;
 
 using Math = System.Math;

@@ -232,7 +232,7 @@ namespace Pelredex.Graphics
                     _currentMessage.Add16((ushort)w);
                     _currentMessage.Add16((ushort)h);
 
-                    Bitmap bm = _imageLayer.Clone(new Rectangle(hOffset, vOffset, w, h), _imageLayer.PixelFormat);
+                    Bitmap bm = _imageLayer.Clone(new System.Drawing.Rectangle(hOffset, vOffset, w, h), _imageLayer.PixelFormat);
                     _currentMessage.AddImage(bm, EncodingFormat.EFormatJpeg, Quality);
                 }
             }
@@ -262,7 +262,7 @@ namespace Pelredex.Graphics
                     _currentMessage.Add16((ushort)w);
                     _currentMessage.Add16((ushort)h);
 
-                    Bitmap bm = _textLayer.Clone(new Rectangle(hOffset, vOffset, w, h), pxFormat);
+                    Bitmap bm = _textLayer.Clone(new System.Drawing.Rectangle(hOffset, vOffset, w, h), pxFormat);
                     _currentMessage.AddImage(bm, EncodingFormat.EFormatPng, Quality);
                 }
             }
@@ -755,12 +755,12 @@ namespace Pelredex.Graphics
             // layer.
             if (src.Type == ImageType.LineImage)
             {
-                _textGraphics.DrawImage(src.GdiImage, new Rectangle(MetricsHelper.ToGdi(dst), MetricsHelper.ToGdi(src.Size)));
+                _textGraphics.DrawImage(src.GdiImage, new System.Drawing.Rectangle(MetricsHelper.ToGdi(dst), MetricsHelper.ToGdi(src.Size)));
                 _textFlag = true;
             }
             else
             {
-                _imageGraphics.DrawImage(src.GdiImage, new Rectangle(MetricsHelper.ToGdi(dst), MetricsHelper.ToGdi(src.Size)));
+                _imageGraphics.DrawImage(src.GdiImage, new System.Drawing.Rectangle(MetricsHelper.ToGdi(dst), MetricsHelper.ToGdi(src.Size)));
                 _imageFlag = true;
             }
         }

@@ -4,6 +4,9 @@ namespace Pelredex.Graphics
 
   public sealed partial class Border : AbstractContainer
   {
+    protected override Size MeasureCore(Size availableSize) { throw new System.NotSupportedException(); }
+    protected override Size ArrangeCore(Size finalSize) { throw new System.NotSupportedException(); }
+
     Brush _stroke = new SolidColorBrush(Colors.Transparent);
     int _controlFlags;
     double _strokeThickness; 
@@ -39,6 +42,23 @@ namespace Pelredex.Graphics
     private Thickness Thickness
     {
       get { return new Thickness(StrokeThickness); }
+    }
+
+    /// <summary>
+    /// Background, then the content, then the stroke around the content.
+    /// </summary>
+    internal override void Draw(IPainter painter)
+    {
+      if (StandardFlags.HasFlag(StandardFlags.EFlagBackground))
+      {
+        Painter.FillBackground(Background, new Rect(RenderPosition, new Size(_model.MeasuredSize)));
+      }
+
+      if (Content != null)
+      {
+        Content.Draw(painter);
+        Painter.DrawRectangle(Stroke, StrokeThickness, DetermineBorderRect(new Rect(Content.RenderPosition, new Size(Content._model.MeasuredSize))));
+      }
     }
 
     internal override void Externalize()

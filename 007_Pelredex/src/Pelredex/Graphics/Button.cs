@@ -5,6 +5,9 @@ namespace Pelredex.Graphics
 {
   public sealed partial class Button : VisualElement, IControl
   {
+    protected override Size MeasureCore(Size availableSize) { throw new System.NotSupportedException(); }
+    protected override Size ArrangeCore(Size finalSize) { throw new System.NotSupportedException(); }
+
     [Flags]
     internal enum ControlFlags : int
     {

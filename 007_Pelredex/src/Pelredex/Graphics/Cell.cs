@@ -1,3 +1,4 @@
+using System;
 using System.Xml.Linq;
 using Pelredex.Graphics;
 using Pelredex.GraphicsModel;
@@ -7,6 +8,9 @@ namespace Pelredex.Graphics
   // A cell of grid may contain a full-featured control
   public partial class Cell : AbstractContainer
   {
+    protected override Size MeasureCore(Size availableSize) { throw new System.NotSupportedException(); }
+    protected override Size ArrangeCore(Size finalSize) { throw new System.NotSupportedException(); }
+
     public Cell()
     {
     }

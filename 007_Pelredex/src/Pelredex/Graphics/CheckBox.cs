@@ -9,6 +9,9 @@ namespace Pelredex.Graphics
 	/// </summary>
 	public sealed class CheckBox : VisualElement, IControl
 	{
+		protected override Size MeasureCore(Size availableSize) { throw new System.NotSupportedException(); }
+		protected override Size ArrangeCore(Size finalSize) { throw new System.NotSupportedException(); }
+
 		/// <summary>
 		/// Bit values are sent to the client through Add16, so each flag must stay within the low
 		/// 16 bits and keep its position.

@@ -21,7 +21,7 @@ namespace Pelredex.Graphics
 			_definitions = new TDef[count];
 			// Every definition is created up front, so indexing never returns null for an index in
 			// range.
-			count.Times(i => (_definitions[i] = new TDef()));
+			count.Times(i => _definitions[i] = new TDef());
 		}
 
 		public TDef this[int index]

@@ -28,7 +28,7 @@ namespace Pelredex.Graphics
             // Transparent background is not supported on some rendering platforms because of some technical restrictions
             // To avoid ambiguity we are trying to set a custom white background
             if ((StandardFlags & StandardFlags.EFlagBackground) != StandardFlags.EFlagBackground &&
-                Painter != null && Painter.UIModel == UIModel.Native)
+                Painter != null && Painter.UIModel == (int)PelredexUIModel.NativeBasic)
             {
                 Fill = new SolidColorBrush(Colors.White);
             }

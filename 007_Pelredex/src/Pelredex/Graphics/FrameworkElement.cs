@@ -1,15 +1,11 @@
 namespace Pelredex.Graphics
 {
+    using System;
     using System.Linq;
 
     using Pelredex;
-    using Pelredex.Externalization;
-    using Pelredex.Geometry;
     using Pelredex.Graphics.Exceptions;
     using Pelredex.GraphicsModel;
-    using Pelredex.GraphicsML;
-    using Pelredex.GraphicsML.Generation;
-    using Pelredex.GraphicsML.Properties;
     
     /// <summary>
     /// This is an abstract base, root class for every Pelredex non-graphical element. UI and Non-Visual Elements are derived from this class.

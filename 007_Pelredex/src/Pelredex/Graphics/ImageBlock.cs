@@ -1,3 +1,4 @@
+using System;
 using System.Drawing;
 using System.Xml.Linq;
 
@@ -8,6 +9,9 @@ namespace Pelredex.Graphics
     /// </summary>
     public sealed class ImageBlock : VisualElement
     {
+        protected override Size MeasureCore(Size availableSize) { throw new System.NotSupportedException(); }
+        protected override Size ArrangeCore(Size finalSize) { throw new System.NotSupportedException(); }
+
         #region private
 
         [System.Flags]
@@ -258,7 +262,7 @@ namespace Pelredex.Graphics
                 var maxWidth = (int)System.Math.Min(aSize.Width, imgSize.Width);
                 var maxHeight = (int)System.Math.Min(aSize.Height, imgSize.Height);
 
-                var cnImage = ((Bitmap)Image.GdiImage).Clone(new Rectangle((int)xOffset, (int)yOffset, maxWidth, maxHeight), Image.GdiImage.PixelFormat);
+                var cnImage = ((Bitmap)Image.GdiImage).Clone(new System.Drawing.Rectangle((int)xOffset, (int)yOffset, maxWidth, maxHeight), Image.GdiImage.PixelFormat);
 
                 return cnImage;
             }

@@ -9,6 +9,9 @@ namespace Pelredex.Graphics
     /// </summary>
     public sealed class ImageButton : VisualElement, IControl
     {
+        protected override Size MeasureCore(Size availableSize) { throw new System.NotSupportedException(); }
+        protected override Size ArrangeCore(Size finalSize) { throw new System.NotSupportedException(); }
+
         /// <summary>
         /// Written to the client as a 16-bit word; bit positions form part of the section layout.
         /// </summary>

@@ -12,6 +12,9 @@ namespace Pelredex.Graphics
     /// </summary>
     public sealed class ListBox : CustomPanel, IControl
     {
+        protected override Size MeasureOverride(Size availableSize) { throw new System.NotSupportedException(); }
+        protected override Size ArrangeOverride(Size finalSize) { throw new System.NotSupportedException(); }
+
         #region private
 
         /// <summary>

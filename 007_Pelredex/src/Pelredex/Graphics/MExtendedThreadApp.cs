@@ -3,14 +3,12 @@ using System.Threading;
 using System.Threading.Tasks;
 using Pelredex.Subcore;
 using System.Globalization;
-using Pelredex.Utility;
 using System.Resources;
 using System.Reflection;
 using System.Net.Sockets;
 using System.Xml;
 using System.Collections.Generic;
 using System.Net;
-using Pelredex.DataPlane;
 
 namespace Pelredex.Graphics
 {
@@ -338,7 +336,7 @@ namespace Pelredex.Graphics
         /// </summary>
         public Color ByColorScheme(Color color)
         {
-            if(Screen.ColorScheme == ColorSchemeType.WhiteBackground)
+            if(Screen.ColorScheme == ColorScheme.Light)
             {
                 if(color == Colors.Black)
                     return Colors.White;

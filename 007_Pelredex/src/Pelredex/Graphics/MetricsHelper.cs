@@ -10,7 +10,7 @@ namespace Pelredex.Graphics
 			return new RectangleF ((float)rect.X, (float)rect.Y, (float)rect.Width, (float)rect.Height);
 		}
 
-		public static Rect FromGdi(this Rectangle rect) {
+		public static Rect FromGdi(this System.Drawing.Rectangle rect) {
 			return new Rect(rect.X, rect.Y, rect.Width, rect.Height);
 		}
 		

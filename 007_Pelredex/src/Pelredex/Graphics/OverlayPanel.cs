@@ -8,6 +8,9 @@ namespace Pelredex.Graphics
     /// </summary>
     public sealed class OverlayPanel : AbstractPanel
     { 
+        protected override Size MeasureOverride(Size availableSize) { throw new System.NotSupportedException(); }
+        protected override Size ArrangeOverride(Size finalSize) { throw new System.NotSupportedException(); }
+
         #region ctor
 
         public OverlayPanel(System.Xml.Linq.XElement xElement, Screen screen)

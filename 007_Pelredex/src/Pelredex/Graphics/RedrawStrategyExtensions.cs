@@ -14,6 +14,7 @@ namespace Pelredex.Graphics
             {
                 case RedrawStrategy.None:
                     break;
+                case RedrawStrategy.Partial:
                 case RedrawStrategy.This:
                     elem.RequestRedraw();
                     break;

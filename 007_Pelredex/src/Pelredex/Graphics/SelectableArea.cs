@@ -10,6 +10,9 @@ namespace Pelredex.Graphics
     /// </summary>
     public class SelectableArea : AbstractContainer, IControl
     {
+        protected override Size MeasureCore(Size availableSize) { throw new System.NotSupportedException(); }
+        protected override Size ArrangeCore(Size finalSize) { throw new System.NotSupportedException(); }
+
         /// <summary>
         /// Gets the control id.
         /// </summary>

@@ -9,6 +9,9 @@ namespace Pelredex.Graphics
     /// </summary>
     public sealed class StackPanel : AbstractPanel
     {        
+        protected override Size MeasureOverride(Size availableSize) { throw new System.NotSupportedException(); }
+        protected override Size ArrangeOverride(Size finalSize) { throw new System.NotSupportedException(); }
+
         #region private
 
         [System.Flags]

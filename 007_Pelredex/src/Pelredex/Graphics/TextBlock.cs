@@ -106,7 +106,7 @@ namespace Pelredex.Graphics
             set
             {   
                 // On Telephone devices we can't apply dirty channel without redrawing all in case we are changing text.
-                SetRedraw((Painter != null && Painter.UIModel == UIModel.Telephone) ? RedrawStrategy.Full : RedrawStrategy.Partial);
+                SetRedraw((Painter != null && Painter.UIModel == (int)PelredexUIModel.Basic) ? RedrawStrategy.Full : RedrawStrategy.Partial);
                 _text = value;
             }
         }
@@ -122,7 +122,7 @@ namespace Pelredex.Graphics
             set
             {
                 // On Telephone devices we can't apply dirty channel without redrawing all in case we are changing text alignment and we don't know the text length.
-                SetRedraw((Painter != null && Painter.UIModel == UIModel.Telephone) ? RedrawStrategy.Full : RedrawStrategy.Partial);
+                SetRedraw((Painter != null && Painter.UIModel == (int)PelredexUIModel.Basic) ? RedrawStrategy.Full : RedrawStrategy.Partial);
                 _textAlignment = value;
                 _controlFlags |= ControlFlags.EFlagTextAlignment;
             }
@@ -141,7 +141,7 @@ namespace Pelredex.Graphics
             set
             {
                 // On Telephone devices we can't apply dirty channel without redrawing all in case we are changing text font.
-                SetRedraw((Painter != null && Painter.UIModel == UIModel.Telephone) ? RedrawStrategy.Full : RedrawStrategy.Partial);
+                SetRedraw((Painter != null && Painter.UIModel == (int)PelredexUIModel.Basic) ? RedrawStrategy.Full : RedrawStrategy.Partial);
                 _font = value;
                 // Setting a font marks family and style as explicit but not size, which is always
                 // sent.

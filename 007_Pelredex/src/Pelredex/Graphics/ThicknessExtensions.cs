@@ -1,3 +1,5 @@
+using System;
+
 namespace Pelredex.Graphics {
     /// <summary>
     /// ApplyTo shrinks an area inward by a thickness and DisapplyFrom grows it back; margins are

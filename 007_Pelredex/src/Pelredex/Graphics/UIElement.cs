@@ -5,7 +5,6 @@ namespace Pelredex.Graphics
 {
     using System.Xml.Linq;
 
-    using Pelredex.GraphicsML.Generation;
     using Pelredex.GraphicsModel;
 
     // derived from http://msdn.microsoft.com/ja-jp/library/system.windows.frameworkelement.aspx

@@ -35,7 +35,7 @@ namespace Pelredex.Graphics
     /// Returns the raw attribute text with no trimming or parsing, so an attribute that is present
     /// but empty gives an empty string rather than the default.
     /// </summary>
-    protected static string LoadPropertyString(XElement xElement, string propertyName, string defaultValue)
+    protected static string LoadPropertyString(XElement xElement, string propertyName, string defaultValue = null)
     {
       XAttribute attr = xElement.Attribute(propertyName);
 
@@ -139,7 +139,7 @@ namespace Pelredex.Graphics
       return defaultValue;
     }
 
-    protected static bool? LoadPropertyBoolNullable(XElement xElement, string propertyName, bool? defaultValue)
+    protected static bool? LoadPropertyBoolNullable(XElement xElement, string propertyName, bool? defaultValue = null)
     {
       XAttribute attr = xElement.Attribute(propertyName);
       bool value;
@@ -200,7 +200,7 @@ namespace Pelredex.Graphics
       return defaultValue;
     }
 
-    protected static double? LoadPropertyDoubleNullable(XElement xElement, string propertyName, double? defaultValue)
+    protected static double? LoadPropertyDoubleNullable(XElement xElement, string propertyName, double? defaultValue = null)
     {
       XAttribute attr = xElement.Attribute(propertyName);
       double value;
@@ -225,7 +225,7 @@ namespace Pelredex.Graphics
       return defaultValue;
     }
 
-    protected static Brush LoadPropertyBrush(Screen screen, XElement element, string propertyName, Brush defaultBrush)
+    protected static Brush LoadPropertyBrush(Screen screen, XElement element, string propertyName, Brush defaultBrush = null)
     {
       XAttribute attr = element.Attribute(propertyName);
 
@@ -270,7 +270,7 @@ namespace Pelredex.Graphics
       return defaultBrush;
     }
 
-    protected static Color LoadPropertyColor(XElement element, string propertyName, Color defaultColor)
+    protected static Color LoadPropertyColor(XElement element, string propertyName, Color defaultColor = null)
     {
       XAttribute attr = element.Attribute(propertyName);
 
@@ -338,7 +338,7 @@ namespace Pelredex.Graphics
       return defaultValue;
     }
 
-    protected static T? LoadPropertyEnumNulable<T>(XElement element, string propertyName, T? defaultValue) where T : struct
+    protected static T? LoadPropertyEnumNulable<T>(XElement element, string propertyName, T? defaultValue = null) where T : struct
     {
       XAttribute attr = element.Attribute(propertyName);
       T value;

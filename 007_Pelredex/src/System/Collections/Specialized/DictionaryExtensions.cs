@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using System.Xml.Schema;
+using System.Collections.ObjectModel;
 
 namespace System.Collections.Specialized
 {

@@ -1,0 +1,8 @@
+namespace Pelredex.Logging
+{
+    public enum MessageType
+    {
+        ServerMessage,
+        SandboxMessage
+    }
+}

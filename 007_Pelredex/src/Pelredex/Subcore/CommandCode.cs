@@ -1,0 +1,76 @@
+namespace Pelredex.Subcore
+{
+    /// <summary>
+    /// Section codes of the client protocol, with the values the client uses (PelredexCode in the
+    /// emulator).
+    /// </summary>
+    internal enum CommandCode : byte
+    {
+        None = 0,
+        KCmdLogin = 1,
+        KCmdInternalize = 2,
+        Key_Scene = KCmdInternalize,
+        KCmdEvent = 3,
+        KCmdExternalize = 4,
+        Key_FuncCall = KCmdExternalize,
+
+        KCmdLoginReq = 0x11,
+        KCmdLoginRes = 0x12,
+        KCmdAuthInfoReq = 0x13,
+        KCmdAuthInfo = 0x14,
+        KCmdClientInfo = 0x15,
+        KCmdLogoff = 0x16,
+        KCmdLogout = 0x17,
+        KCmdSwitchChannel = 0x18,
+        KCmdSessionData = 0x19,
+        KCmdTerminate = 0x1A,
+
+        KCmdNewPic = 0x21,
+        KCmdBlock = 0x22,
+        KCmdScroll = 0x23,
+        KCmdWallPaper = 0x24,
+        KCmdFragments = 0x25,
+        KCmdTextFragments = 0x26,
+        KCmdBlocksReq = 0x27,
+        KCmdKeyEvent = 0x28,
+        KCmdControlEvent = 0x29,
+        KCmdControlData = 0x2A,
+        KCmdChangeZoomF = 0x2B,
+        KCmdControls = 0x2C,
+        KCmdChildCtrls = 0x2D,
+        KCmdRemoveControls = 0x2E,
+        KCmdDirectory = 0x2F,
+        KCmdUpdateDirectory = KCmdDirectory,
+        KCmdDirectoryVersion = 0x30,
+        KCmdCanvasFlags = 0x31,
+        KCmdImage = 0x32,
+        KCmdScreenResizeEvent = 0x33,
+        KCmdFuncCall = 0x34,
+        KCmdFuncResult = 0x35,
+        KCmdClientCacheEvent = 0x36,
+
+        KCmdScreen = 0x41,
+        KCmdUpdate = 0x42,
+        KCmdLinearLayout = 0x43,
+        KCmdAbsoluteLayout = 0x44,
+        KCmdScrollLayout = 0x45,
+        KCmdGrid = 0x46,
+        KCmdBorder = 0x47,
+        KCmdSelectable = 0x48,
+        KCmdTextLabel = 0x49,
+        KCmdButton = 0x4A,
+        KCmdImageButton = 0x4B,
+        KCmdTextField = 0x4C,
+        KCmdImageBlock = 0x4D,
+        KCmdCheckBox = 0x4E,
+        KCmdDropBox = 0x4F,
+        KCmdList = 0x50,
+        KCmdShapeLine = 0x51,
+        KCmdShapeRectangle = 0x52,
+        KCmdShapeEllipse = 0x53,
+        KCmdShapePolygon = 0x54,
+        KCmdImages = 0x55,
+        KCmdCell = 0x56,
+        Ping = 0x57
+    }
+}

@@ -1,0 +1,209 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using ObdeNix;
+using ObdeNix.Data;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Pelredex.Tests
+{
+    /// <summary>
+    /// The engine as its users start it: ConsoleServer.exe on a fresh main directory, with the
+    /// emulator stand-in, in a child process. Its output is collected line by line.
+    /// </summary>
+    internal sealed class EngineRun : IDisposable
+    {
+        internal static readonly string BinDir = AppDomain.CurrentDomain.BaseDirectory;
+
+        private readonly Process _process;
+        private readonly List<string> _lines = new List<string>();
+
+        internal string MainDir { get; }
+
+        internal EngineRun(string sandbox, string[] appDlls, string[] libraryDlls = null)
+        {
+            MainDir = Path.Combine(Path.GetTempPath(), "pelredex-" + Guid.NewGuid().ToString("N"));
+            Deploy(Path.Combine(MainDir, sandbox.ToLowerInvariant(), "App"), appDlls);
+            Deploy(Path.Combine(MainDir, "Library"), libraryDlls ?? new string[0]);
+
+            var info = new ProcessStartInfo("mono", Quote(Path.Combine(BinDir, "ConsoleServer.exe")) + " " + Quote(MainDir) + " "
+                + Quote(Path.Combine(BinDir, "EmulatorStandIn.exe")) + " " + Quote(sandbox))
+            {
+                UseShellExecute = false,
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+                WorkingDirectory = MainDir
+            };
+            info.EnvironmentVariables["MONO_IOMAP"] = "all";
+            info.EnvironmentVariables["MONO_TRACE_LISTENER"] = "Console.Out";
+            _process = new Process { StartInfo = info };
+            _process.OutputDataReceived += (s, e) => Add(e.Data);
+            _process.ErrorDataReceived += (s, e) => Add(e.Data);
+            _process.Start();
+            _process.BeginOutputReadLine();
+            _process.BeginErrorReadLine();
+        }
+
+        private static void Deploy(string folder, string[] dlls)
+        {
+            Directory.CreateDirectory(folder);
+            foreach (var dll in dlls)
+                File.Copy(Path.Combine(BinDir, dll), Path.Combine(folder, dll));
+        }
+
+        private static string Quote(string s) => "\"" + s + "\"";
+
+        private void Add(string line)
+        {
+            if (line == null)
+                return;
+            lock (_lines)
+            {
+                _lines.Add(line);
+                System.Threading.Monitor.PulseAll(_lines);
+            }
+        }
+
+        internal string Output
+        {
+            get { lock (_lines) return string.Join("\n", _lines); }
+        }
+
+        /// <summary>
+        /// Waits until a line of the output contains text; fails the test when none does in time.
+        /// </summary>
+        internal void WaitFor(string text, int seconds = 60)
+        {
+            var end = DateTime.Now.AddSeconds(seconds);
+            lock (_lines)
+            {
+                while (!_lines.Any(l => l.Contains(text)))
+                {
+                    if (DateTime.Now > end)
+                        Assert.Fail("No \"" + text + "\" in the output:\n" + string.Join("\n", _lines));
+                    System.Threading.Monitor.Wait(_lines, 500);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Ends the stand-in's input, so the stand-in exits and the engine ends with it.
+        /// </summary>
+        internal int Stop()
+        {
+            if (!_process.HasExited)
+            {
+                _process.StandardInput.Close();
+                if (!_process.WaitForExit(60000))
+                    _process.Kill();
+            }
+            _process.WaitForExit();
+            return _process.ExitCode;
+        }
+
+        internal bool HasExited => _process.HasExited;
+
+        public void Dispose()
+        {
+            Stop();
+            try { Directory.Delete(MainDir, true); } catch (IOException) { }
+        }
+    }
+
+    /// <summary>
+    /// A client on the engine's client port that speaks the emulator's frames.
+    /// </summary>
+    internal sealed class TestClient : IDisposable
+    {
+        private readonly TcpClient _client = new TcpClient("127.0.0.1", 5454);
+        private readonly List<byte> _data = new List<byte>();
+
+        internal uint ClientId { get; } = (uint)new Random().Next();
+
+        internal void Send(PelredexMessage message) => message.FinalizeMessage().writeToStream(_client.GetStream());
+
+        /// <summary>
+        /// The login frame of the emulator's ClientDispatcher for a 320x480 client.
+        /// </summary>
+        internal void Login(uint certificate, uint appId, PelredexUIMode mode = PelredexUIMode.NativeBasic)
+        {
+            var message = new PelredexMessage(PelredexCode.KCmdLogin);
+            message.Add32(ClientId);
+            message.Add32(appId);
+            message.Down(PelredexCode.KCmdLoginReq);
+            message.Add32(certificate);
+            message.Add32(0);
+            message.StartNewSection(PelredexCode.KCmdDirectoryVersion);
+            message.Add32(0);
+            message.StartNewSection(PelredexCode.KCmdClientInfo);
+            message.Add16(320);
+            message.Add16(480);
+            message.Add8((byte)mode);
+            message.Add8(0);
+            message.Add8((byte)PhoneType.Emulator);
+            message.Add16(1033);
+            message.Add16(0);
+            Send(message);
+        }
+
+        /// <summary>
+        /// The next whole frame the engine sends.
+        /// </summary>
+        internal byte[] Read(int seconds = 30)
+        {
+            var stream = _client.GetStream();
+            _client.ReceiveTimeout = seconds * 1000;
+            var buffer = new byte[65536];
+            while (_data.Count < 4 || _data.Count < Length(_data.ToArray(), 0))
+            {
+                int received = stream.Read(buffer, 0, buffer.Length);
+                if (received <= 0)
+                    throw new IOException("Connection closed");
+                _data.AddRange(buffer.Take(received));
+            }
+            int length = Length(_data.ToArray(), 0);
+            var frame = _data.GetRange(0, length).ToArray();
+            _data.RemoveRange(0, length);
+            return frame;
+        }
+
+        internal static int Length(byte[] data, int offset) => data[offset] | data[offset + 1] << 8 | data[offset + 2] << 16;
+
+        /// <summary>
+        /// The sections of a frame from offset on: code and the bytes of each, header included.
+        /// </summary>
+        internal static List<KeyValuePair<PelredexCode, byte[]>> Sections(byte[] frame, int offset = 12)
+        {
+            var sections = new List<KeyValuePair<PelredexCode, byte[]>>();
+            while (offset + 4 <= frame.Length)
+            {
+                int length = Length(frame, offset);
+                sections.Add(new KeyValuePair<PelredexCode, byte[]>((PelredexCode)frame[offset + 3], frame.Skip(offset).Take(length).ToArray()));
+                offset += length;
+            }
+            return sections;
+        }
+
+        /// <summary>
+        /// Whether the bytes hold the text as the engine writes strings, in UTF-16.
+        /// </summary>
+        internal static bool HasText(byte[] data, string text)
+        {
+            var bytes = Encoding.Unicode.GetBytes(text);
+            for (int i = 0; i + bytes.Length <= data.Length; i++)
+                if (bytes.SequenceEqual(data.Skip(i).Take(bytes.Length)))
+                    return true;
+            return false;
+        }
+
+        public void Dispose() => _client.Close();
+    }
+}
