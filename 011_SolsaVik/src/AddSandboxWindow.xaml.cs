@@ -33,7 +33,7 @@ namespace SolsaVik
 
         private void AddButton_Click(object sender, RoutedEventArgs e)
         {
-            if (Added != null) Added(this, new SandboxDescr { Name = SandboxName.Text });
+            if (Added != null) Added(this, new SandboxDescr { Name = SandboxName.Text.ToLower() });
             cancel = false;
             Close();
         }

@@ -24,6 +24,7 @@ namespace Pelredex.Tests
 
         private readonly Process _process;
         private readonly List<string> _lines = new List<string>();
+        private readonly TcpListener _lock = Lock();
 
         internal string MainDir { get; }
 
@@ -50,6 +51,28 @@ namespace Pelredex.Tests
             _process.Start();
             _process.BeginOutputReadLine();
             _process.BeginErrorReadLine();
+        }
+
+        /// <summary>
+        /// The engine's ports and pipe are the machine's: one run at a time, also across test
+        /// processes, holds this loopback port.
+        /// </summary>
+        private static TcpListener Lock()
+        {
+            var end = DateTime.Now.AddMinutes(10);
+            while (true)
+            {
+                try
+                {
+                    var listener = new TcpListener(System.Net.IPAddress.Loopback, 5460);
+                    listener.Start();
+                    return listener;
+                }
+                catch (SocketException) when (DateTime.Now < end)
+                {
+                    Thread.Sleep(500);
+                }
+            }
         }
 
         private static void Deploy(string folder, string[] dlls)
@@ -114,6 +137,7 @@ namespace Pelredex.Tests
         public void Dispose()
         {
             Stop();
+            _lock.Stop();
             try { Directory.Delete(MainDir, true); } catch (IOException) { }
         }
     }

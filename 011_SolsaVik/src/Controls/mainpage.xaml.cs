@@ -166,6 +166,8 @@ namespace SolsaVik.Controls
         {
             this.MainWindow.IsEnabled = true;
             this.MainWindow.CurrentModalWindow = null;
+            // The engine lower-cases the name it keys the sandbox by; its other calls take it as given.
+            name = name.ToLower();
 
             if (!_sandboxeDescrs.ContainsKey(name))
             {
