@@ -4,6 +4,7 @@ using System.Collections;
 using System.Collections.ObjectModel;
 using Microsoft.VisualStudio.Modeling;
 using Microsoft.VisualStudio.Modeling.Diagrams;
+using Microsoft.VisualStudio.Modeling.Design;
 using System.ComponentModel;
 using System.Diagnostics;
 namespace Pelredex.TorlaVo

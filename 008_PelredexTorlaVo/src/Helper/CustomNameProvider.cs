@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.VisualStudio.Modeling;
-using Pelredex.Pelredex.TorlaVo.DslDefinition;
 
 namespace Pelredex.TorlaVo.Helper
 {

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Diagnostics;
-using Pelredex.Pelredex.TorlaVo.DslDefinition;
 using Microsoft.VisualStudio.Modeling;
 
 namespace Pelredex.TorlaVo.Helper
