@@ -659,7 +659,7 @@ namespace Pelredex.DBService
                     typeInfo.DBTypeInfo.UpdateDBTypeInfo(dbName);
                     String newDBPath = typeInfo.DBTypeInfo.dbPath;
 
-                    if (!TypeDBPathIsUsedInTheApp(dbName, newDBPath))
+                    if (!TypeDBPathIsUsedInTheApp(fullTypeName, newDBPath))
                     {
                         // A move is allowed only when a file already exists at the new path;
                         // otherwise the call fails and returns null.

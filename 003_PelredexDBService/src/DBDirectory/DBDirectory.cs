@@ -1,14 +1,9 @@
 using System;
 using System.Collections.Generic;
-using Pelredex.Log;
 using Pelredex.InterfaceAPI;
-using Pelredex.Package;
 using Pelredex.Subcore;
 using System.Reflection;
-using Pelredex.DHT;
-using Pelredex.DHT.RestNodeProtocol;
 using Pelredex.DBService.DBAttributes;
-using Pelredex.FileSystem;
 using System.Threading.Tasks;
 using System.Runtime.CompilerServices;
 using Pelredex.DBService.BinaryDB;
@@ -88,17 +83,17 @@ namespace Pelredex.DBService.DBDirectory
 		private void OnGetTypeInfo(DirectoryMsg inMsg)
 		{
 			// Looks up by key number 1, the type name; a missing record comes back null and is
-			// answered with ERROR.
+			// answered with Failed.
 			TypeInfo.TypeInfo type = TypeInfoController.EGetObject(inMsg.TypeName, 1);
 			inMsg.TypeInfo = type;
-			inMsg.ResponseStatus = type != null ? ResponseStatus.OK : ResponseStatus.ERROR;
+			inMsg.ResponseStatus = type != null ? ResponseStatus.OK : ResponseStatus.Failed;
 			inMsg.SendBack();
 		}
 
 		private void OnSaveTypeInfo(DirectoryMsg inMsg)
 		{
 			bool success = false;
-			// A save is refused with ERROR when the type name is already stored, so a save never
+			// A save is refused with Failed when the type name is already stored, so a save never
 			// overwrites an existing record.
 			bool exist = TypeInfoController.EKeyExists(inMsg.TypeInfo.TypeName, 1);
 
@@ -107,7 +102,7 @@ namespace Pelredex.DBService.DBDirectory
 				success = TypeInfoController.ESaveObject(inMsg.TypeInfo);
 			}
 
-			inMsg.ResponseStatus = success ? ResponseStatus.OK : ResponseStatus.ERROR;
+			inMsg.ResponseStatus = success ? ResponseStatus.OK : ResponseStatus.Failed;
 			inMsg.SendBack();
 		}
 
@@ -128,7 +123,7 @@ namespace Pelredex.DBService.DBDirectory
 				foreach (Relation<TypeInfo.TypeInfo, string> r in types)
 				{
 					// Any stored record with the same path blocks the update, including the record
-					// being updated, so an update that keeps its current path returns ERROR.
+					// being updated, so an update that keeps its current path returns Failed.
 					if (r.Object.DBTypeInfo.DBPath.Equals(DBPath))
 					{
 						canSave = false;
@@ -142,7 +137,7 @@ namespace Pelredex.DBService.DBDirectory
 				}
 			}
 
-			inMsg.ResponseStatus = success ? ResponseStatus.OK : ResponseStatus.ERROR;
+			inMsg.ResponseStatus = success ? ResponseStatus.OK : ResponseStatus.Failed;
 			inMsg.SendBack();
 		}
 

@@ -12,5 +12,16 @@ namespace Pelredex.DBService.SqlDB
 		internal SqlDBTypeInfo(string typeName) : base()
 		{
 		}
+
+		internal override string DBPath
+		{
+			get { return dbPath; }
+			set { dbPath = value; }
+		}
+
+		internal override void UpdateDBTypeInfo(object info)
+		{
+			DBPath = (string)info;
+		}
 	}
 }

@@ -119,7 +119,7 @@ namespace Pelredex
         internal void StartWatch()
         {
             // Only *.dll files in the app directory trigger reloads.
-            _watcher = new FileSystemWatcher(AppDirectory, "*.dll");
+            _watcher = new FileSystemWatcher(AppDirectory.Replace('\\', Path.DirectorySeparatorChar), "*.dll");
             _watcher.Created += (s, e) =>
             {            
                 Reload();

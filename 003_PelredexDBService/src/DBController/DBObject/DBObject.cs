@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using Pelredex.DBService.DBAttributes;
 using Pelredex.DBService.DBAPIObjects;
 
-using Utils;
 
 namespace Pelredex.DBService.DBController.DBObject
 {
