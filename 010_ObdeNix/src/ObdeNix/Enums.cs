@@ -170,6 +170,15 @@ namespace ObdeNix
     }
 
     /// <summary>
+    /// Bits of an object's common flags word. AbsolutePosition is the server's origin flag: an
+    /// object sent with its origin is placed there (UFlagOrigin in PelredexConstants).
+    /// </summary>
+    public enum PelredexCommonFlags : ushort
+    {
+        AbsolutePosition = 0x2000
+    }
+
+    /// <summary>
     /// KCmdNull to KCmdFunc take 0 to 4 implicitly. The explicit values below are not in ascending
     /// order, so each one resets the count for the members after it.
     /// </summary>

@@ -109,10 +109,9 @@ namespace ObdeNix
         {
             if (currentData == null)
             {
-                // The caller's array is used in place and not copied, and on this path "size" is
-                // taken as given. The array must not be reused by the caller while a partial
-                // command may still be pending.
-                currentData = data;
+                // Only the "size" valid bytes are kept, so that currentData.Length is the valid
+                // count the concatenation below takes for a command left pending.
+                currentData = Concatenate(data, 0, size, data, 0, 0);
             }
             else
             {

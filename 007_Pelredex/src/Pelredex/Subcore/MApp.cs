@@ -346,7 +346,7 @@ namespace Pelredex.Subcore
                     while (count - offset >= PelredexParser.HeaderSize)
                     {
                         int length = (int)PelredexParser.ParseCaption(data, offset, count).Length;
-                        if (length < PelredexParser.FrameHeaderSize)
+                        if (length < PelredexParser.HeaderSize)
                             throw new Exceptions.ParsingException();
                         if (count - offset < length)
                             break;
@@ -417,7 +417,7 @@ namespace Pelredex.Subcore
                 Post(() => Redrawed?.Invoke(this, EventArgs.Empty));
                 return;
             }
-            if (code != CommandCode.KCmdEvent && code != CommandCode.KCmdExternalize)
+            if (code != CommandCode.KCmdEvent && code != CommandCode.KCmdExternalize || end < PelredexParser.FrameHeaderSize)
                 return;
 
             var events = new List<System.Action>();

@@ -73,6 +73,7 @@ namespace ObdeNix.Client
       _clientId = clientId;
       _networkDispatcher.OnRecieveData += OnData;
       _networkDispatcher.OnException += OnException;
+      _clientWindow.Closed += OnExit;
 
       _parser.UIMode = uiMode;
       _parser.Dispatcher = this;
@@ -106,6 +107,14 @@ namespace ObdeNix.Client
       }
     }
 
+    public PelredexLocationTracker LocationTracker
+    {
+      get
+      {
+        return _locationTracker;
+      }
+    }
+
     #endregion Public Properties
 
     public bool IsConnected
@@ -134,7 +143,7 @@ namespace ObdeNix.Client
     /// </summary>
     public void ConnectToApp(AppDescriptor app)
     {
-      if (!_networkDispatcher.IsConnected)
+      if (!_networkDispatcher.IsConnected || _currentApp == null)
       {
         System.Console.WriteLine("Login");
         Login(app);
@@ -301,6 +310,14 @@ namespace ObdeNix.Client
       {
         switch (cmd.Code)
         {
+          case PelredexCode.KCmdLoginResponse:
+            // A refused login leaves the connection waiting for another login request.
+            if ((byte)cmd.GetFieldByName("Code") != 0)
+            {
+              _currentApp = null;
+            }
+            break;
+
           case PelredexCode.KCmdDirectory:
             _clientWindow.UpdateChannels(new List<PelredexChannel>(cmd.GetFieldByName("Channel List") as IEnumerable<PelredexChannel>), (uint)cmd.GetFieldByName("Version"));
             break;
@@ -636,7 +653,7 @@ namespace ObdeNix.Client
       command.Add16(args.Function.CallId);
       command.Add8((byte)(args.FunctionResult));
 
-      if (args.FunctionResult == PelredexFunctionResult.ResultOk)
+      if (args.FunctionResult == PelredexFunctionResult.OK)
       {
         command.AddData(args.Data);
       }

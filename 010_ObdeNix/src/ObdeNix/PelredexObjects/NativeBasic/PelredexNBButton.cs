@@ -79,13 +79,13 @@ namespace ObdeNix.PelredexObjects.NativeBasic
             switch (TextAlign)
             {
                 case PelredexTextAlign.Left:
-                    _button.HorizontalContentAlignment = HorizontalAlignment.Left;
+                    _button.HorizontalContentAlignment = System.Windows.HorizontalAlignment.Left;
                     break;
                 case PelredexTextAlign.Center:
-                    _button.HorizontalContentAlignment = HorizontalAlignment.Center;
+                    _button.HorizontalContentAlignment = System.Windows.HorizontalAlignment.Center;
                     break;
                 case PelredexTextAlign.Right:
-                    _button.HorizontalContentAlignment = HorizontalAlignment.Right;
+                    _button.HorizontalContentAlignment = System.Windows.HorizontalAlignment.Right;
                     break;
             }
 

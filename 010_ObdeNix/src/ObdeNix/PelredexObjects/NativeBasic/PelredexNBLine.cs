@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using System.Windows.Shapes;
 using Pelredex.GraphicsModel;
 using ObdeNix.Data;
-using ObdeNix.Data.ControlsData;
 
 namespace ObdeNix.PelredexObjects.NativeBasic
 {

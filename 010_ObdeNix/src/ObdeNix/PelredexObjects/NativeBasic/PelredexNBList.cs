@@ -41,7 +41,7 @@ namespace ObdeNix.PelredexObjects.NativeBasic
         public PelredexNBList(PelredexUIColorScheme colorScheme)
             : base(PelredexCode.KCmdList)
         {
-            if (colorScheme == PelredexUIColorScheme.DARK)
+            if (colorScheme == PelredexUIColorScheme.Dark)
             {
                 _borderBrush = System.Windows.Media.Brushes.White;
                 _highlightBrush = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromArgb(76, 255, 255, 255));

@@ -70,7 +70,7 @@ namespace ObdeNix.PelredexObjects.NativeBasic
         {
             _selectable = new PelredexSelectable();
 
-			if(_colorScheme != PelredexUIColorScheme.DARK)
+			if(_colorScheme != PelredexUIColorScheme.Dark)
 				_selectable.IsLightScheme = true;
 
             _selectable.Width = _model.MeasuredSize.Width;

@@ -3,9 +3,7 @@ namespace ObdeNix.PelredexObjects.NativeBasic
     using Pelredex.GraphicsModel;
     using System;
     using System.Text;
-    using Wex.Debug;
     using System.Windows.Controls;
-    using Pelredex;
     using System.Windows;
     using System.Windows.Media;
     using ObdeNix.Data;

@@ -1,9 +1,7 @@
 namespace ObdeNix.PelredexObjects.NativeBasic
 {
     using Pelredex.GraphicsModel;
-    using Wex.Debug;
     using System.Windows.Controls;
-    using Pelredex;
     using System.Windows;
     using System.Windows.Media;
     using ObdeNix.Data;
