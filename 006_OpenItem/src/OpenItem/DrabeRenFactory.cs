@@ -10,7 +10,6 @@ using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Channels.Ipc;
 using Pelredex.TorlaVo.Dsl;
 using Microsoft.VisualStudio.TextTemplating;
-using Microsoft.VisualStudio.TextTemplating.Modeling;
 using System.Xml.Serialization;
 
 namespace OpenItem

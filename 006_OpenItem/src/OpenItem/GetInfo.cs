@@ -17,7 +17,6 @@ using EnvDTE;
 using EnvDTE80;
 using Microsoft.CSharp;
 using Microsoft.VisualStudio.TextTemplating;
-using Microsoft.VisualStudio.TextTemplating.Modeling;
 using Microsoft.Win32;
 
 namespace OpenItem
@@ -101,7 +100,7 @@ namespace OpenItem
                     friendlyVer = m.Groups[1].Value + "." + m.Groups[2].Value;
                     // The placeholders are swapped relative to GetCurrentById, giving for example
                     // "!VisualStudio.DTE.11.0:4242".
-                    string su = String.Format("!VisualStudio.DTE.{1}:{0}", Process.GetCurrentProcess().Id, friendlyVer);
+                    string su = String.Format("!VisualStudio.DTE.{1}:{0}", System.Diagnostics.Process.GetCurrentProcess().Id, friendlyVer);
                     IRunningObjectTable ro;
                     GetRunningObjectTable(0, out ro);
                     IEnumMoniker em;
@@ -386,7 +385,7 @@ namespace OpenItem
             {
                 // Runs the whole template transformation only for its side effects and exceptions.
                 // The generated text is discarded.
-                var tt = (TextTransformation)new GeneratedTextTransformation();
+                var tt = new GeneratedTextTransformation();
                 tt.DocumentPath = docPath;
                 tt.TransformText();
             }
