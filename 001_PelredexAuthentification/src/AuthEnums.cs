@@ -31,7 +31,9 @@ namespace Pelredex.Authentification.AuthMessages
         NotLoggedIn,
         ExternalAuthServiceError,
         WrongToken,
-        ClientIsAlreadyLogged
+        ClientIsAlreadyLogged,
+        ClientDoesNotMatch,
+        WrongPassword = WrongNameOrPassword
     }
 
     public enum RegError
@@ -57,6 +59,11 @@ namespace Pelredex.Authentification.AuthMessages
         TokenExpired = 11,
         True = 20,
         False,
-        NoSuchUser
+        NoSuchUser,
+
+        LoggedIn = True,
+        LoggedOut = False,
+        NoError = True,
+        NegativeTest = False
     }
 }

@@ -28,7 +28,7 @@ namespace Pelredex.Authentification
             DBManagerBase db = null;
             AwaitingMessages = 0;
             AwaitingMessagesRecieved = 0;
-            PublishInterface = PelredexInterface.PublishInterface(this, "AuthService", attributes: InterfaceAttrs.DirectExchange);
+            PublishInterface = PelredexInterface.PublishInterface(this, "AuthService", attrs: InterfaceAttrs.DirectExchange);
             PublishInterface.MessageReceived += OnMessageReceive;
 
             DBManagers = new Dictionary<string, DBManagerBase>() {

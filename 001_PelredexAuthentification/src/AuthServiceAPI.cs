@@ -2,7 +2,6 @@ using System;
 
 using Pelredex.Subcore;
 using Pelredex.InterfaceAPI;
-using Pelredex.DBService.DBMessages;
 using Pelredex.Authentification.AuthMessages;
 using Pelredex.Authentification.SocialNetworks;
 

@@ -143,7 +143,7 @@ namespace Pelredex.Authentification
         public bool SetPassword(AuthObject target, string newPassword)
         {
             if (Logged)
-                return !(Logged = !SendSetPassword(target, CurToken, newPassword));
+                return SendSetPassword(target, CurToken, newPassword);
             LastAuthError = AuthError.NotLoggedIn;
             return false;
         }

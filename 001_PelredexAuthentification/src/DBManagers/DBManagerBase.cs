@@ -6,8 +6,6 @@ using Pelredex.DBService;
 using Pelredex.InterfaceAPI;
 using DBAPI = Pelredex.DBService.DBAPI<Pelredex.Authentification.AuthService>;
 using MApp = Pelredex.Subcore.MApp;
-using AuthValidator = Pelredex.Authentification.AuthUtils.AuthValidator;
-using DBOContext = Pelredex.Authentification.AuthUtils.DBOContext;
 
 namespace Pelredex.Authentification.DBManagers
 {
@@ -225,7 +223,7 @@ namespace Pelredex.Authentification.DBManagers
                     return;
                 }
             }
-            if (msg.userName != "")
+            if (!msg.userName.IsNullOrEmpty())
             {
                 if (UserNameUserId.ContainsKey(msg.userName) && UserDBId.ContainsKey(UserNameUserId[msg.userName]))
                     user = GetUser(UserDBId[UserNameUserId[msg.userName]]);
@@ -235,8 +233,12 @@ namespace Pelredex.Authentification.DBManagers
                     return;
                 }
             }
-            // With no key given there is no response at all.
-            if (user == null) return;
+            // With no key given no user is named.
+            if (user == null)
+            {
+                msg.Respond(TestResult.NoSuchUser);
+                return;
+            }
             msg.Respond(user.IsLogged? TestResult.LoggedIn : TestResult.LoggedOut);
         }
 

@@ -153,14 +153,15 @@ namespace Pelredex.Authentification.DBManagers
                     ClientUser.Add(msg.clientId, user.UserId);
                     LoggedUsers.Add(user.UserId);
                     user.ClientId = msg.clientId;
+                    user.IsLogged = true;
                     if (user.LastToken.StrToken == null)
                     {
                         msg.token = ((InternalUser)user).GenerateToken();
-                        SaveUser(user);
                         TokenUserId.Add(user.LastToken.StrToken, user.UserId);
                     }
                     else
                         msg.token = user.LastToken;
+                    SaveUser(user);
                     if (ClientToSubs.ContainsKey(msg.clientId))
                     {
                         var cts = ClientToSubs[msg.clientId];
@@ -278,6 +279,7 @@ namespace Pelredex.Authentification.DBManagers
                 return;
             }
             LoggedUsers.Remove(user.UserId);
+            msg.clientId = user.ClientId;
             ClientUser.Remove(msg.clientId);
             if (user.Subscribed) user.IsLogged = false;
             user.Subscribed = false;

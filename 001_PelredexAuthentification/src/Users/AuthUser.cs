@@ -14,6 +14,7 @@ namespace Pelredex.Authentification.Users
         public int UserId { get; set; }
         [DBMember]
         public string UserName { get; set; }
+        [DBMember]
         public bool IsLogged { get; set; }
         [DBMember]
         public uint ClientId { get; set; }
@@ -39,9 +40,11 @@ namespace Pelredex.Authentification.Users
             }
         }
 
-        internal bool Subscribed { get; set; }
+        [DBMember]
+        public bool Subscribed { get; set; }
 
-        internal int SubscribtionId { get; set; }
+        [DBMember]
+        public int SubscribtionId { get; set; }
 
         public AuthUser()
         {
