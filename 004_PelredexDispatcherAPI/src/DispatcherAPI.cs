@@ -444,6 +444,8 @@ namespace Pelredex.DispatcherAPI
             DisBase.DispatcherMsg inviteMessage = new DisBase.DispatcherMsg();
             inviteMessage.Type = DisBase.MessageType.DialogInvite;
             inviteMessage.SenderId = UserId;
+            // As in the other by-id requests, UserName carries the caller's own name.
+            inviteMessage.UserName = UserName;
             inviteMessage.UserId = userId;
             inviteMessage.DialogId = dialogId;
             inviteMessage.Info = info;

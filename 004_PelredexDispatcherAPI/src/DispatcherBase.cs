@@ -75,6 +75,9 @@ namespace Pelredex.DispatcherAPI
                         case MessageType.DialogActivate:
                             DialogActivate(msg);
                             break;
+                        case MessageType.DialogUpdate:
+                            DialogUpdate(msg);
+                            break;
                         case MessageType.DialogInvite:
                             DialogInvite(msg);
                             break;
@@ -249,6 +252,7 @@ namespace Pelredex.DispatcherAPI
             {
                 inMsg.ResponseStatus = ResponseStatus.OK;
                 inMsg.SendBack();
+                NotifySubscribers(new UserInfo() { UserId = userId, UserName = userName, Status = DispatcherUserStatus.Offline }, subscribersMbs);
             }
             else
             {
@@ -312,6 +316,9 @@ namespace Pelredex.DispatcherAPI
             inMsg.ResponseStatus = result ? ResponseStatus.OK : ResponseStatus.Failed;
             inMsg.Info = result ? null : dbC.GetLastError();
             inMsg.SendBack();
+
+            if (result)
+                NotifySubscribers(dbC.GetUserInfo(userId), dbC.GetSubscribersMailBoxes(userId));
         }
 
         private void UserSubscribe(DispatcherMsg inMsg)

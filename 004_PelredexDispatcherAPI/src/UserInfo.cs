@@ -5,6 +5,8 @@ namespace Pelredex.DispatcherAPI
     [DBContract]
     public class UserInfo
     {
+        internal enum KeyNumbers { idKey = 1 }
+
         [DBKey(1, true)]
         [DBMember]
         public int UserId { get; set; }

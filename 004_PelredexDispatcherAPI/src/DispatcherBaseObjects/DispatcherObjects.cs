@@ -3,9 +3,7 @@ using System.Runtime.CompilerServices;
 using Pelredex.DBService;
 using Pelredex.DBService.DBAttributes;
 using Pelredex.DispatcherAPI.DispatcherBaseObjects;
-using Pelredex.ServerCore;
 using Pelredex.DispatcherAPI.DispatcherDB;
-using Pelredex.ServerCore.Response;
 
 
 

@@ -1,9 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using DBService;
-using DBService.ADOProvider;
 using System.Data.Common;
-using DBService.ConnectionBase.Exceptions;
 using Pelredex.DispatcherAPI.DispatcherBaseObjects;
 using System.Net.Sockets;
 

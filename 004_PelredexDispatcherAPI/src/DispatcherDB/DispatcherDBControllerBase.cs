@@ -5,8 +5,6 @@ using System.Linq;
 using Pelredex;
 using Pelredex.Authentification;
 using Pelredex.Subcore;
-using Pelredex.CSCoreTypes;
-using Pelredex.IO.Messages;
 
 using Pelredex.DispatcherAPI.DispatcherBaseObjects;
 using Pelredex.DispatcherAPI.DispatcherDB.DispatcherDBObjects;
@@ -40,7 +38,7 @@ namespace Pelredex.DispatcherAPI.DispatcherDB
 
             // One auth target for the service account is created here and reused for every
             // register, log-in and log-out call this controller makes.
-            authObj = auth.GenerateTarget(AuthTargetType.ServiceAccount, DispatcherNameConst);
+            authObj = auth.GenerateTarget(AuthTargetType.Internal, DispatcherNameConst);
 
             // The log-in and log-out handlers also run for sessions that start or end on the auth
             // service outside Login/Logoff.
@@ -117,11 +115,11 @@ namespace Pelredex.DispatcherAPI.DispatcherDB
 
                 // Only these three registration errors map to specific codes. Every other auth
                 // error becomes UnknownError.
-                if (auth.LastRegError == Authentification.AuthMessages.RegError.ERR_USER_ALREADY_EXISTS)
+                if (auth.LastRegError == Authentification.AuthMessages.RegError.AlreadyRegistered)
                     LastError.ErrorType = ErrorType.UserNameAlreadyExists;
-                else if (auth.LastRegError == Authentification.AuthMessages.RegError.ERR_INV_USER_NAME)
+                else if (auth.LastRegError == Authentification.AuthMessages.RegError.WrongName)
                     LastError.ErrorType = ErrorType.IncorrectUserName;
-                else if (auth.LastRegError == Authentification.AuthMessages.RegError.ERR_INV_USER_PASSWORD)
+                else if (auth.LastRegError == Authentification.AuthMessages.RegError.WrongPassword)
                     LastError.ErrorType = ErrorType.IncorrectPassword;
                 else
                     LastError.ErrorType = ErrorType.UnknownError;
@@ -154,9 +152,9 @@ namespace Pelredex.DispatcherAPI.DispatcherDB
             }
             else
             {
-                if (auth.LastAuthError == Authentification.AuthMessages.AuthError.ERR_BAD_USER_PASSWORD)
+                if (auth.LastAuthError == Authentification.AuthMessages.AuthError.WrongNameOrPassword)
                     LastError.ErrorType = ErrorType.IncorrectUserNameOrPassword;
-                else if (auth.LastAuthError == Authentification.AuthMessages.AuthError.ERR_AUTH_ALREADY_EXISTS)
+                else if (auth.LastAuthError == Authentification.AuthMessages.AuthError.AlreadyLoggedIn)
                     LastError.ErrorType = ErrorType.UserIsAlreadyActive;
                 else
                     LastError.ErrorType = ErrorType.UnknownError;
@@ -202,7 +200,7 @@ namespace Pelredex.DispatcherAPI.DispatcherDB
             }
             else
             {
-                if (auth.LastAuthError == Authentification.AuthMessages.AuthError.ERR_NO_AUTH_SESSIONS)
+                if (auth.LastAuthError == Authentification.AuthMessages.AuthError.ClientIsNotLogged)
                     LastError.ErrorType = ErrorType.ClientWasNotLoggedIn;
                 else
                     LastError.ErrorType = ErrorType.UnknownError;
@@ -230,7 +228,7 @@ namespace Pelredex.DispatcherAPI.DispatcherDB
             {
                 // No auth session for this client maps to ClientIsNotActive. The local state is
                 // left untouched.
-                if (auth.LastAuthError == Authentification.AuthMessages.AuthError.ERR_NO_AUTH_SESSIONS)
+                if (auth.LastAuthError == Authentification.AuthMessages.AuthError.ClientIsNotLogged)
                     LastError.ErrorType = ErrorType.ClientIsNotActive;
                 else
                     LastError.ErrorType = ErrorType.UnknownError;
@@ -963,9 +961,8 @@ namespace Pelredex.DispatcherAPI.DispatcherDB
                                 Info = info,
                                 DialogId = dialogId,
                             };
-                            // The info record is only updated, never created. If no record exists
-                            // the result is false with no new error set.
-                            bool isUpdated = db.UpdateDialogInfo(dialogInfo, dialogId);
+                            // Updates the existing info record; without one, a new record is saved.
+                            bool isUpdated = db.UpdateDialogInfo(dialogInfo, dialogId) || db.SaveDialogInfo(dialogInfo);
                             if (isUpdated)
                                 return true;
                         }
@@ -1091,18 +1088,17 @@ namespace Pelredex.DispatcherAPI.DispatcherDB
         {
             if (userId != NullExtensions.NULL_INT)
             {
-                // The mailbox reset and dialog removal below run only when UpdateUserStatus
-                // returned false: the status was already the requested one, or the write failed. A
-                // normal Online-to-Offline change skips them and returns true.
+                // UpdateUserStatus returns false when the status was already the requested one,
+                // or the write failed.
                 if (!UpdateUserStatus(userId, status))
                 {
-                    // The mailbox of this client is detached from any user by passing NULL_INT as
-                    // the user id.
-                    db.UpdateUserMailbox(NullExtensions.NULL_INT, clientId, NullExtensions.NULL_INT);
-                    db.RemoveUserToDialogs(userId);
                     LastError.ErrorType = ErrorType.UnknownError;
                     return false;
                 }
+                // The mailbox of this client is detached from any user by passing NULL_INT as the
+                // user id, and the user leaves its dialogs.
+                db.UpdateUserMailbox(NullExtensions.NULL_INT, clientId, NullExtensions.NULL_INT);
+                db.RemoveUserToDialogs(userId);
             }
             else
             {

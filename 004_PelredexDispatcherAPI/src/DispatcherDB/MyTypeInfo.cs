@@ -8,6 +8,8 @@ namespace Pelredex.DispatcherAPI.DispatcherDB
     [DBContract]
     class MyTypeInfo
     {
+        internal enum KeyNumbers { typeNameKey = 1 }
+
         /// <summary>
         /// TypeName is the record's key, so each name appears at most once.
         /// </summary>

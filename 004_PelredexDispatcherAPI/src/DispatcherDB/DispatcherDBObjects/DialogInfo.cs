@@ -5,6 +5,8 @@ namespace Pelredex.DispatcherAPI.DispatcherDB.DispatcherDBObjects
     [Contract]
     public class DialogInfo<T>
     {
+        public enum KeyNumbers { dialogIdKey = 1 }
+
         [Key(1, true)]
         [Member]
         public int DialogId {get;set;}

@@ -5,6 +5,8 @@ namespace Pelredex.DispatcherAPI.DispatcherDB.DispatcherDBObjects
     [Contract]
     class UserIdToUserName
     {
+        internal enum KeyNumbers { idKey = 1, userNameKey = 2 }
+
         [Member]
         [Key(1, true)]
         public int UserId {get; set;}

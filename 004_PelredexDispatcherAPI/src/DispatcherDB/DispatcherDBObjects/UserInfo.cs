@@ -5,6 +5,8 @@ namespace Pelredex.DispatcherAPI.DispatcherDB.DispatcherDBObjects
     [Contract]
     public class UserInfo<T>
     {
+        public enum KeyNumbers { idKey = 1 }
+
         [Key(1, true)]
         [Member]
         public int UserId { get; set; }

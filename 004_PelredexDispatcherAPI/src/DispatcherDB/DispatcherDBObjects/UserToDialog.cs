@@ -5,6 +5,8 @@ namespace Pelredex.DispatcherAPI.DispatcherDB.DispatcherDBObjects
     [Contract]
     class UserToDialog
     {
+        internal enum KeyNumbers { userIdKey = 1, dialogIdKey = 2 }
+
         [Member]
         [Key(1, false)]
         public int UserId { get; set; }

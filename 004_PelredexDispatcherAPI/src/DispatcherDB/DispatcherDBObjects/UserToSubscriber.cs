@@ -5,6 +5,8 @@ namespace Pelredex.DispatcherAPI.DispatcherDB.DispatcherDBObjects
     [Contract]
     class UserToSubscriber
     {
+        internal enum KeyNumbers { userIdKey = 1, subsriberIdKey = 2 }
+
         [Key(1, false)]
         [Member]
         public int UserId { get; set; }
