@@ -28,14 +28,19 @@ namespace Pelredex.Tests
 
         internal string MainDir { get; }
 
-        internal EngineRun(string sandbox, string[] appDlls, string[] libraryDlls = null)
+        /// <summary>
+        /// A host other than ConsoleServer is started with its arguments, where {0} stands for the
+        /// main directory.
+        /// </summary>
+        internal EngineRun(string sandbox, string[] appDlls, string[] libraryDlls = null, string host = null, string hostArguments = "\"{0}\"")
         {
             MainDir = Path.Combine(Path.GetTempPath(), "pelredex-" + Guid.NewGuid().ToString("N"));
-            Deploy(Path.Combine(MainDir, sandbox.ToLowerInvariant(), "App"), appDlls);
+            Deploy(Path.Combine(MainDir, sandbox, "App"), appDlls);
             Deploy(Path.Combine(MainDir, "Library"), libraryDlls ?? new string[0]);
 
-            var info = new ProcessStartInfo("mono", Quote(Path.Combine(BinDir, "ConsoleServer.exe")) + " " + Quote(MainDir) + " "
-                + Quote(Path.Combine(BinDir, "EmulatorStandIn.exe")) + " " + Quote(sandbox))
+            string arguments = host != null ? Quote(Path.Combine(BinDir, host)) + " " + string.Format(hostArguments, MainDir)
+                : Quote(Path.Combine(BinDir, "ConsoleServer.exe")) + " " + Quote(MainDir) + " " + Quote(Path.Combine(BinDir, "EmulatorStandIn.exe")) + " " + Quote(sandbox);
+            var info = new ProcessStartInfo("mono", arguments)
             {
                 UseShellExecute = false,
                 RedirectStandardInput = true,
@@ -117,15 +122,21 @@ namespace Pelredex.Tests
             }
         }
 
+        internal void Input(params string[] lines)
+        {
+            foreach (var line in lines)
+                _process.StandardInput.WriteLine(line);
+        }
+
         /// <summary>
         /// Ends the stand-in's input, so the stand-in exits and the engine ends with it.
         /// </summary>
-        internal int Stop()
+        internal int Stop(int seconds = 60)
         {
             if (!_process.HasExited)
             {
                 _process.StandardInput.Close();
-                if (!_process.WaitForExit(60000))
+                if (!_process.WaitForExit(seconds * 1000))
                     _process.Kill();
             }
             _process.WaitForExit();
@@ -145,12 +156,23 @@ namespace Pelredex.Tests
     /// <summary>
     /// A client on the engine's client port that speaks the emulator's frames.
     /// </summary>
-    internal sealed class TestClient : IDisposable
+    internal class TestClient : IDisposable
     {
+        private static readonly Random _random = new Random();
         private readonly TcpClient _client = new TcpClient("127.0.0.1", 5454);
         private readonly List<byte> _data = new List<byte>();
 
-        internal uint ClientId { get; } = (uint)new Random().Next();
+        internal TestClient(uint clientId = 0)
+        {
+            ClientId = clientId != 0 ? clientId : (uint)_random.Next();
+        }
+
+        internal uint ClientId { get; }
+
+        /// <summary>
+        /// The first screen the client was sent, where a test keeps it.
+        /// </summary>
+        internal byte[] Menu;
 
         internal void Send(PelredexMessage message) => message.FinalizeMessage().writeToStream(_client.GetStream());
 
@@ -176,6 +198,85 @@ namespace Pelredex.Tests
             message.Add16(1033);
             message.Add16(0);
             Send(message);
+        }
+
+        internal PelredexMessage Event(PelredexCode code, params ushort[] values)
+        {
+            var message = new PelredexMessage(PelredexCode.KCmdEvent, ClientId, 0);
+            message.Down(code);
+            foreach (var value in values)
+                message.Add16(value);
+            return message;
+        }
+
+        internal PelredexMessage Key(char key)
+        {
+            var message = new PelredexMessage(PelredexCode.KCmdEvent, ClientId, 0);
+            message.Down(PelredexCode.KCmdKeyEvent);
+            message.Add8((byte)key);
+            message.Add16(key);
+            message.Add16(0);
+            return message;
+        }
+
+        internal PelredexMessage Session(PelredexCode code)
+        {
+            var message = new PelredexMessage(PelredexCode.KCmdLogin, ClientId, 0);
+            message.Down(code);
+            return message;
+        }
+
+        internal PelredexMessage Switch(uint appId)
+        {
+            var message = Session(PelredexCode.KCmdSwitchChannel);
+            message.Add32(appId);
+            message.StartNewSection(PelredexCode.KCmdSessionData);
+            message.Add16(0);
+            return message;
+        }
+
+        internal PelredexMessage FunctionResult(PelredexFunctionCode function, ushort callId)
+        {
+            var message = new PelredexMessage(PelredexCode.KCmdFunc, ClientId, 0);
+            message.Down(PelredexCode.KCmdFuncResult);
+            message.Add16((ushort)function);
+            message.Add16(callId);
+            message.Add8((byte)PelredexFunctionResult.OK);
+            return message;
+        }
+
+        /// <summary>
+        /// The next frame of a kind; the ones before it are passed over.
+        /// </summary>
+        internal byte[] Frame(PelredexCode code)
+        {
+            var frame = Read();
+            while (frame[3] != (byte)code)
+                frame = Read();
+            return frame;
+        }
+
+        /// <summary>
+        /// Presses the nth control of a kind on a screen and gives the frame that answers.
+        /// </summary>
+        internal byte[] Press(byte[] screen, PelredexCode control, int nth)
+        {
+            Send(Event(PelredexCode.KCmdControlEvent, 1, (ushort)ControlId(screen, control, nth)));
+            return Read();
+        }
+
+        /// <summary>
+        /// The id of the nth control of a kind on a NativeBasic screen: the first field of its section.
+        /// </summary>
+        internal static int ControlId(byte[] screen, PelredexCode control, int nth = 0)
+        {
+            for (int p = 18; p + 6 <= screen.Length; p++)
+            {
+                int length = Length(screen, p);
+                if (screen[p + 3] == (byte)control && length >= 6 && p + length <= screen.Length && nth-- == 0)
+                    return BitConverter.ToUInt16(screen, p + 4);
+            }
+            return 0;
         }
 
         /// <summary>
