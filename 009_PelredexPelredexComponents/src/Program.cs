@@ -251,7 +251,7 @@ namespace Pelredex.PelredexComponents
                     var assemblyLib = Assembly.LoadFrom(assemblyFile);
 
                     foreach (Type type in assemblyLib.GetExportedTypes())
-                        if (type.BaseType != null && type.BaseType.Name == "BaseAPI")
+                        if (IsApi(type))
                         {
 
                             var attributes = type.GetCustomAttributes();
@@ -273,6 +273,14 @@ namespace Pelredex.PelredexComponents
                 }
 
                 return libApiNamespace;
+            }
+
+            /// <summary>
+            /// A BaseAPI type derives from BaseAPI directly or through another API class.
+            /// </summary>
+            private static bool IsApi(Type type)
+            {
+                return type.BaseType != null && (type.BaseType.Name == "BaseAPI" || IsApi(type.BaseType));
             }
 
             /// <summary>
