@@ -428,13 +428,13 @@ namespace Pelredex.DispatcherAPI
 
         public int InviteUser(int userId, object info)
         {
-            // The dialog id is returned even when the invite itself fails. -1 means only that the
-            // dialog could not be created, and _lastError then holds the creation error.
+            // -1 means that the dialog could not be created or the invite failed; _lastError
+            // then holds the error.
             int dialogId = CreateDialog();
 
             if (dialogId != -1)
             {
-                InviteUser(dialogId, userId, info);
+                dialogId = InviteUser(dialogId, userId, info);
             }
             return dialogId;
         }
@@ -480,13 +480,12 @@ namespace Pelredex.DispatcherAPI
 
         public int InviteUser(string userName, object info)
         {
-            // As above, a failed invite still returns the new dialog id. -1 comes only from
-            // CreateDialog.
+            // As above, -1 when the dialog could not be created or the invite failed.
             int dialogId = CreateDialog();
 
             if (dialogId != -1)
             {
-                InviteUser(dialogId, userName, info);
+                dialogId = InviteUser(dialogId, userName, info);
             }
             return dialogId;
         }

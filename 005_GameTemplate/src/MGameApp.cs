@@ -3,15 +3,18 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Threading;
-using Pelredex.Geometry;
-using Pelredex.Input;
 using Pelredex.Subcore;
 using Pelredex.Graphics;
-using Pelredex.Layout;
 using Pelredex.DispatcherAPI;
+using Pelredex.Attributes;
+using Pelredex.InterfaceAPI;
+
+[assembly: PelredexUID("00202d79-7f1d-490d-8e0d-3236e0081c28")]
 
 namespace GameTemplate
 {
+	[AppDescription("Game Template")]
+	[Service("PelredexDispatcher", "NoName")]
 	public class MGameApp : MExtendedThreadApp
 	{
 		/// <summary>
@@ -208,7 +211,7 @@ namespace GameTemplate
 					if (Invalid)
 					{
 						//Get audience list from Dispatcher and clear self user's record
-						_userList = _dAPI.GetUserList(Pelredex.DispatcherAPI.UserQueryType.Audience);
+						_userList = _dAPI.GetUserList(Pelredex.DispatcherAPI.UserQueryType.Online);
 						_userList.RemoveAll(info => info.UserId == _dAPI.UserId);
 					}
 
@@ -226,7 +229,7 @@ namespace GameTemplate
 			{
 				var prevList = _userList;
 				Invalid = false;
-				_userList = _dAPI.GetUserList(Pelredex.DispatcherAPI.UserQueryType.Audience);
+				_userList = _dAPI.GetUserList(Pelredex.DispatcherAPI.UserQueryType.Online);
 				_userList.RemoveAll(info => info.UserId == _dAPI.UserId);
 
 				if (_userList.Count != prevList.Count)
@@ -1348,6 +1351,8 @@ namespace GameTemplate
 			{
 				loginTextLines1 = MultiStringMessage(LoginScreenText1.Text);
 			}
+			// Drawn again, the error text from X_Login leaves the screen it was on before.
+			(loginTextLines1.Parent as StackPanel)?.Children.Remove(loginTextLines1);
 			loginTextLines2 = MultiStringMessage(LoginScreenText2.Text);
 
 			// Writes savedState directly, so the next pass does not treat this as coming from Init
@@ -1782,7 +1787,7 @@ namespace GameTemplate
 				{
 					ChangeState(State.LoginIncorrect);
 
-					if (dAPI._lastError.ErrorType == ErrorType.NameNotUnique)
+					if (dAPI._lastError.ErrorType == ErrorType.UserIsAlreadyActive)
 					{
 						if (LocalizedText.Loc == Locale.Russian)
 						{
@@ -1812,7 +1817,7 @@ namespace GameTemplate
 			if (nickName.Trim().Length > 0)
 			{
 				// The name is trimmed here, while X_Login passes the untrimmed text.
-				if (dAPI.Register(nickName.Trim()))
+				if (dAPI.Register(nickName.Trim(), null))
 				{
 					ChangeState(State.ShowList);
 					dAPI.UpdateUserInfo(PlayerStatus.Available);
@@ -1849,7 +1854,7 @@ namespace GameTemplate
 
 		protected void X_RejectInvitation()
 		{
-			dAPI.RejectInvitation(dialogID, peer.UserId);
+			dAPI.RejectInvitation(dialogID, peer.UserId, null);
 			peerInfo = PlayerStatus.Available;
 			dAPI.UpdateUserInfo(PlayerStatus.Available);
 

@@ -12,3 +12,4 @@ using System.Runtime.CompilerServices;
 [assembly: InternalsVisibleToAttribute("PelredexExeHelper")]
 [assembly: InternalsVisibleToAttribute("SolsaVik")]
 [assembly: InternalsVisibleToAttribute("ObdeNix")]
+[assembly: InternalsVisibleToAttribute("Pelredex.EngineHost")]

@@ -17,23 +17,11 @@ namespace Pelredex.Tests
 {
     /// <summary>
     /// The WPF-free classes of the emulator (010 ObdeNix, loaded from ObdeNix.exe) against the engine.
-    /// Nothing reachable from an app calls MExtendedThreadApp.SendNotification (it is internal) and
-    /// no app in the tree calls BarcodeReader or LocationMonitor, so those frames are built with the
-    /// engine's own PelredexBinaryMessage, as SendNotificationToEmulator and the painter build them.
+    /// The frames the client parses here are built with the engine's own PelredexBinaryMessage, as
+    /// SendNotificationToEmulator and the painter build them; EngineTests sends them from an app.
     /// </summary>
     public class ObdeNixTests
     {
-        [Fact]
-        public void PushServerRaisesTheEnginesNotification()
-        {
-            var message = EngineMessage();
-            Call(message, "Add32", 77u);
-            Call(message, "Add32", 3u);
-            Call(message, "AddString", "Hello");
-            var pushes = Push(Bytes(message));
-            Assert.True(pushes.TryTake(out var push, 5000));
-            Assert.Equal(Tuple.Create(77, 3, "Hello"), push);
-        }
 
         [Fact]
         public void PushServerDropsACutMessage()

@@ -250,7 +250,7 @@ namespace Pelredex.Graphics
                 KeyPressed(this, arg2);
         }
 
-        internal void SendNotification(string message)
+        protected internal void SendNotification(string message)
         {
             Trace("Send notification");
             // Only emulator clients get a push; every other phone type is ignored.

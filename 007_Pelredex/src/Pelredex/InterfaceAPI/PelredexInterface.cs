@@ -188,7 +188,7 @@ namespace Pelredex.InterfaceAPI
             // wakes and sees _timeouted.
             Timer tm = new Timer((t) =>
             {
-                app.SendMessage(new IntMessage(MsgType.Timeout));
+                app.SendMessage(new IntMessage(MsgType.Timeout) { Receiver = subscriber });
             });
             tm.Change(60 * 1000, -1);
 

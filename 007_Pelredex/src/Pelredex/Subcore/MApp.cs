@@ -149,13 +149,14 @@ namespace Pelredex.Subcore
         #region Waiting and dispatching
 
         /// <summary>
-        /// Waits for the next messages, client events or timers, handles them and returns.
+        /// Lets the app send what it drew, then waits for the next messages, client events or
+        /// timers, handles them and returns.
         /// </summary>
         public async Task Wait()
         {
+            Waited?.Invoke(this, EventArgs.Empty);
             await WaitFor(EventType.Any);
             Dispatch(EventType.Any);
-            Waited?.Invoke(this, EventArgs.Empty);
         }
 
         /// <summary>
@@ -405,8 +406,8 @@ namespace Pelredex.Subcore
         }
 
         /// <summary>
-        /// Turns the sections of one client frame into events of the app. The control data that
-        /// follows an event is applied before the event itself.
+        /// Turns the sections of one client frame into events of the app, handled together. The
+        /// control data that follows an event is applied before the event itself.
         /// </summary>
         private void ProcessFrame(byte[] frame)
         {
@@ -420,6 +421,7 @@ namespace Pelredex.Subcore
             if (code != CommandCode.KCmdEvent && code != CommandCode.KCmdExternalize || end < PelredexParser.FrameHeaderSize)
                 return;
 
+            var controlData = new List<System.Action>();
             var events = new List<System.Action>();
             int offset = PelredexParser.FrameHeaderSize;
             while (offset + PelredexParser.HeaderSize <= end)
@@ -433,7 +435,7 @@ namespace Pelredex.Subcore
                 switch (section.Code)
                 {
                     case CommandCode.KCmdControlData:
-                        Post(() => ControlDataRecieved?.Invoke(this, frame, sectionOffset, (int)section.Length));
+                        controlData.Add(() => ControlDataRecieved?.Invoke(this, frame, sectionOffset, (int)section.Length));
                         break;
 
                     case CommandCode.KCmdKeyEvent:
@@ -467,7 +469,11 @@ namespace Pelredex.Subcore
                 }
                 offset = sectionEnd;
             }
-            events.ForEach(Post);
+            Post(() =>
+            {
+                controlData.ForEach(action => action());
+                events.ForEach(action => action());
+            });
         }
 
         #endregion
