@@ -29,6 +29,12 @@ namespace Pelredex.Tests
         internal string MainDir { get; }
 
         /// <summary>
+        /// The host's folder holds the host and the engine alone, as the engine's own bin folder
+        /// does: the apps and services find what they use in App and Library.
+        /// </summary>
+        private string HostDir => MainDir + "-bin";
+
+        /// <summary>
         /// A host other than ConsoleServer is started with its arguments, where {0} stands for the
         /// main directory.
         /// </summary>
@@ -37,9 +43,11 @@ namespace Pelredex.Tests
             MainDir = Path.Combine(Path.GetTempPath(), "pelredex-" + Guid.NewGuid().ToString("N"));
             Deploy(Path.Combine(MainDir, sandbox, "App"), appDlls);
             Deploy(Path.Combine(MainDir, "Library"), libraryDlls ?? new string[0]);
+            Deploy(HostDir, new[] { host ?? "ConsoleServer.exe", "EmulatorStandIn.exe", "ServerCore.dll", "Newtonsoft.Json.dll",
+                "Microsoft.WindowsAzure.Storage.dll", "Microsoft.Azure.KeyVault.Core.dll" });
 
-            string arguments = host != null ? Quote(Path.Combine(BinDir, host)) + " " + string.Format(hostArguments, MainDir)
-                : Quote(Path.Combine(BinDir, "ConsoleServer.exe")) + " " + Quote(MainDir) + " " + Quote(Path.Combine(BinDir, "EmulatorStandIn.exe")) + " " + Quote(sandbox);
+            string arguments = host != null ? Quote(Path.Combine(HostDir, host)) + " " + string.Format(hostArguments, MainDir)
+                : Quote(Path.Combine(HostDir, "ConsoleServer.exe")) + " " + Quote(MainDir) + " " + Quote(Path.Combine(HostDir, "EmulatorStandIn.exe")) + " " + Quote(sandbox);
             var info = new ProcessStartInfo("mono", arguments)
             {
                 UseShellExecute = false,
@@ -149,7 +157,7 @@ namespace Pelredex.Tests
         {
             Stop();
             _lock.Stop();
-            try { Directory.Delete(MainDir, true); } catch (IOException) { }
+            try { Directory.Delete(MainDir, true); Directory.Delete(HostDir, true); } catch (IOException) { }
         }
     }
 

@@ -68,7 +68,7 @@ namespace Pelredex.Tests
             Expect(bob, "invitation", "приглашает Вас сыграть");
             Press(bob, 1, "bob declined", "Выберите противника");
             Expect(ann, "declined", "не готов с Вами играть");
-            Step(ann, "ann list", PressOn(0), screen => TestClient.HasText(screen, "bob") && !TestClient.HasText(screen, "[bob]"));
+            Step(ann, "ann list", PressOn(0), screen => Texts(new[] { "Выберите противника", "bob" })(screen) && !TestClient.HasText(screen, "[bob]"));
             Pick(ann, 1, "invitation sent again", "Ждем партнера:", "bob");
             Expect(bob, "invitation again", "приглашает Вас сыграть");
             Press(bob, 0, "bob waits 1", "Счёт: 0", "Ход партнёра");
