@@ -271,24 +271,6 @@ namespace Pelredex.TorlaVo
 		}
 
 		/// <summary>
-		/// Saves the model and its diagram, each to its file, once both have been written without
-		/// failure.
-		/// </summary>
-		public virtual void SaveModelAndDiagram(SerializationResult serializationResult, ComponentModel modelRoot, string modelFileName, TorlaVoDiagram diagram, string diagramFileName)
-		{
-			if (modelRoot == null)
-				throw new ArgumentNullException("modelRoot");
-			if (diagram == null)
-				throw new ArgumentNullException("diagram");
-			byte[] model = WriteRoot(serializationResult, modelRoot, modelFileName, Encoding.UTF8, false);
-			byte[] diagramContent = serializationResult.Failed ? null : WriteRoot(serializationResult, diagram, diagramFileName, Encoding.UTF8, false);
-			if (serializationResult.Failed)
-				return;
-			File.WriteAllBytes(modelFileName, model);
-			File.WriteAllBytes(diagramFileName, diagramContent);
-		}
-
-		/// <summary>
 		/// Writes the root element with its namespace and version into memory.
 		/// </summary>
 		private byte[] WriteRoot(SerializationResult serializationResult, ModelElement root, string fileName, Encoding encoding, bool writeOptionalPropertiesWithDefaultValue)

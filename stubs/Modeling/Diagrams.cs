@@ -43,7 +43,7 @@ namespace Microsoft.VisualStudio.Modeling.Diagrams
 	}
 
 	public class CoreDesignSurfaceCopyClosure : CoreCopyClosure { }
-	public class CoreDesignSurfaceDeleteClosure : CoreCopyClosure { }
+	public class CoreDesignSurfaceDeleteClosure : CoreDeleteClosure { }
 
 	[DomainObjectId("d9a1a1d5-5d1c-4d7a-9a8e-1c3f5e0a7101")]
 	public abstract class PresentationElement : ModelElement
@@ -322,8 +322,6 @@ namespace Microsoft.VisualStudio.Modeling.Diagrams
 
 	public struct SizeD
 	{
-		public static readonly SizeD Empty = new SizeD();
-
 		public SizeD(double width, double height) : this()
 		{
 			Width = width;

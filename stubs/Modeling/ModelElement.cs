@@ -64,11 +64,9 @@ namespace Microsoft.VisualStudio.Modeling
 			Store.ElementDirectory.Remove(this);
 			IsDeleting = false;
 			IsDeleted = true;
-			OnDeleted();
 		}
 
 		protected virtual void OnDeleting() { }
-		protected virtual void OnDeleted() { }
 
 		internal List<ElementLink> LinksOf(Guid roleId)
 		{

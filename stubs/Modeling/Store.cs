@@ -173,11 +173,6 @@ namespace Microsoft.VisualStudio.Modeling
 		public bool InTransaction { get { return open.Count > 0; } }
 		public Transaction CurrentTransaction { get { return open.Count > 0 ? open.Peek() : null; } }
 
-		public Transaction BeginTransaction()
-		{
-			return BeginTransaction(string.Empty, false, null);
-		}
-
 		public Transaction BeginTransaction(string name)
 		{
 			return BeginTransaction(name, false, null);
@@ -275,11 +270,6 @@ namespace Microsoft.VisualStudio.Modeling
 		private readonly Dictionary<object, object> contextInfo = new Dictionary<object, object>();
 
 		public Dictionary<object, object> ContextInfo { get { return contextInfo; } }
-
-		public void Add(object key, object value)
-		{
-			contextInfo[key] = value;
-		}
 	}
 
 	/// <summary>
@@ -306,12 +296,6 @@ namespace Microsoft.VisualStudio.Modeling
 		public void DisableRule(Type ruleType)
 		{
 			SetEnabled(ruleType, false);
-		}
-
-		public bool IsRuleEnabled(Type ruleType)
-		{
-			bool enabled;
-			return rules.TryGetValue(ruleType, out enabled) && enabled;
 		}
 
 		private void SetEnabled(Type ruleType, bool enabled)

@@ -47,13 +47,7 @@ namespace Pelredex.Tests
         /// <summary>
         /// What the app traced for a job.
         /// </summary>
-        private string Result(string job)
-        {
-            string tag = ": Auth " + job + ": ";
-            string line = _fixture.Run.Output.Split('\n').FirstOrDefault(l => l.Contains(tag));
-            Assert.True(line != null, "No \"" + tag + "\" in the output:\n" + _fixture.Run.Output);
-            return line.Substring(line.IndexOf(tag) + tag.Length);
-        }
+        private string Result(string job) => _fixture.Run.Traced(": Auth " + job + ": ");
 
         [Fact]
         public void RegistrationGivesNewUserIds()

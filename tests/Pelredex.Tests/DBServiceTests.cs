@@ -35,13 +35,7 @@ namespace Pelredex.Tests
         /// <summary>
         /// What the app traced for a job in its first run.
         /// </summary>
-        private string Result(string job)
-        {
-            string tag = ": DB " + job + ": ";
-            string line = _run.Output.Split('\n').FirstOrDefault(l => l.Contains(tag));
-            Assert.True(line != null, "No \"" + tag + "\" in the output:\n" + _run.Output);
-            return line.Substring(line.IndexOf(tag) + tag.Length);
-        }
+        private string Result(string job) => _run.Traced(": DB " + job + ": ");
 
         private string DataFile(string name) => Path.Combine(_run.MainDir, "demo", "Data", name);
 

@@ -20,9 +20,8 @@ namespace Pelredex.Tests
         public DispatcherRun()
         {
             Run.WaitFor("Dispatcher ann ready", 120);
-            string line = Run.Output.Split('\n').First(l => l.Contains("\"Dispatcher Test App\" registered: "));
             _bob = new TestClient();
-            _bob.Login(1, uint.Parse(line.Substring(line.LastIndexOf(' ') + 1)));
+            _bob.Login(1, Run.AppId("Dispatcher Test App"));
             Run.WaitFor("Dispatcher ann done", 180);
             Run.WaitFor("Dispatcher bob done", 60);
         }
@@ -46,13 +45,7 @@ namespace Pelredex.Tests
         /// <summary>
         /// What a user traced for a job, or the events it got for "events".
         /// </summary>
-        private string Result(string user, string job)
-        {
-            string tag = ": Dispatcher " + user + " " + job + ": ";
-            string line = _run.Output.Split('\n').FirstOrDefault(l => l.Contains(tag));
-            Assert.True(line != null, "No \"" + tag + "\" in the output:\n" + _run.Output);
-            return line.Substring(line.IndexOf(tag) + tag.Length);
-        }
+        private string Result(string user, string job) => _run.Traced(": Dispatcher " + user + " " + job + ": ");
 
         private string[] Events(string user) => Result(user, "events").Split(new[] { ", " }, StringSplitOptions.None);
 

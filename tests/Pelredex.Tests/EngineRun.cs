@@ -114,6 +114,26 @@ namespace Pelredex.Tests
         }
 
         /// <summary>
+        /// The id the sandbox gave an app, from its registration in the log.
+        /// </summary>
+        internal uint AppId(string name)
+        {
+            string line = Output.Split('\n').First(l => l.Contains("\"" + name + "\" registered: "));
+            return uint.Parse(line.Substring(line.LastIndexOf(' ') + 1));
+        }
+
+        /// <summary>
+        /// The text a test app traced after the tag; fails the test when no line holds the tag.
+        /// </summary>
+        internal string Traced(string tag)
+        {
+            string output = Output;
+            string line = output.Split('\n').FirstOrDefault(l => l.Contains(tag));
+            Assert.True(line != null, "No \"" + tag + "\" in the output:\n" + output);
+            return line.Substring(line.IndexOf(tag) + tag.Length);
+        }
+
+        /// <summary>
         /// Waits until a line of the output contains text; fails the test when none does in time.
         /// </summary>
         internal void WaitFor(string text, int seconds = 60)
@@ -150,8 +170,6 @@ namespace Pelredex.Tests
             _process.WaitForExit();
             return _process.ExitCode;
         }
-
-        internal bool HasExited => _process.HasExited;
 
         public void Dispose()
         {
@@ -328,13 +346,17 @@ namespace Pelredex.Tests
         /// <summary>
         /// Whether the bytes hold the text as the engine writes strings, in UTF-16.
         /// </summary>
-        internal static bool HasText(byte[] data, string text)
+        internal static bool HasText(byte[] data, string text) => IndexOf(data, Encoding.Unicode.GetBytes(text)) >= 0;
+
+        /// <summary>
+        /// Where the bytes first stand in the data, or -1.
+        /// </summary>
+        internal static int IndexOf(byte[] data, byte[] bytes)
         {
-            var bytes = Encoding.Unicode.GetBytes(text);
             for (int i = 0; i + bytes.Length <= data.Length; i++)
                 if (bytes.SequenceEqual(data.Skip(i).Take(bytes.Length)))
-                    return true;
-            return false;
+                    return i;
+            return -1;
         }
 
         public void Dispose() => _client.Close();

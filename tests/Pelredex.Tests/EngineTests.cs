@@ -3,7 +3,6 @@ extern alias obdenix;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net.Sockets;
@@ -27,15 +26,6 @@ namespace Pelredex.Tests
             Run.WaitFor("KCmdScreen");
         }
 
-        /// <summary>
-        /// The id the sandbox gave an app, from its directory.
-        /// </summary>
-        internal uint AppId(string name)
-        {
-            string line = Run.Output.Split('\n').First(l => l.Contains("\" registered: ") && l.Contains("\"" + name + "\""));
-            return uint.Parse(line.Substring(line.LastIndexOf(' ') + 1));
-        }
-
         public void Dispose() => Run.Dispose();
     }
 
@@ -56,7 +46,7 @@ namespace Pelredex.Tests
         private TestClient Open(PelredexUIMode mode = PelredexUIMode.NativeBasic)
         {
             var client = new TestClient();
-            client.Login(1, _fixture.AppId("Engine Test"), mode);
+            client.Login(1, _fixture.Run.AppId("Engine Test"), mode);
             Assert.Equal(0, TestClient.Sections(client.Read())[0].Value[4]);
             client.Menu = client.Read();
             return client;
@@ -78,7 +68,7 @@ namespace Pelredex.Tests
                 var main = client.Press(client.Menu, PelredexCode.KCmdButton, 0);
                 var fragments = TestClient.Sections(main, 18).Where(s => s.Key == PelredexCode.KCmdFragments || s.Key == PelredexCode.KCmdTextFragments).ToList();
                 Assert.Equal(2, fragments.Count);
-                Assert.All(fragments, s => Assert.True(Find(s.Value, new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }) > 0 || Find(s.Value, new byte[] { 0xFF, 0xD8, 0xFF }) > 0));
+                Assert.All(fragments, s => Assert.True(TestClient.IndexOf(s.Value, new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }) > 0 || TestClient.IndexOf(s.Value, new byte[] { 0xFF, 0xD8, 0xFF }) > 0));
             }
         }
 
@@ -183,13 +173,13 @@ namespace Pelredex.Tests
             using (var client = Open())
             {
                 clientId = client.ClientId;
-                var main = client.Press(client.Menu, PelredexCode.KCmdButton, 0);
+                client.Press(client.Menu, PelredexCode.KCmdButton, 0);
                 client.Send(client.Session(PelredexCode.KCmdLogoff));
                 Assert.Throws<IOException>(() => client.Read());
             }
             using (var client = new TestClient(clientId))
             {
-                client.Login(1, _fixture.AppId("Engine Test"));
+                client.Login(1, _fixture.Run.AppId("Engine Test"));
                 client.Read();
                 Assert.True(TestClient.ControlId(client.Read(), PelredexCode.KCmdTextField) > 0);
                 client.Send(client.Session(PelredexCode.KCmdLogout));
@@ -198,7 +188,7 @@ namespace Pelredex.Tests
             _run.WaitFor(clientId + ") Engine Test: Terminated");
             using (var client = new TestClient(clientId))
             {
-                client.Login(1, _fixture.AppId("Engine Test"));
+                client.Login(1, _fixture.Run.AppId("Engine Test"));
                 client.Read();
                 Assert.Equal(0, TestClient.ControlId(client.Read(), PelredexCode.KCmdTextField));
             }
@@ -210,9 +200,9 @@ namespace Pelredex.Tests
             using (var client = Open())
             {
                 client.Press(client.Menu, PelredexCode.KCmdButton, 0);
-                client.Send(client.Switch(_fixture.AppId("Test App")));
+                client.Send(client.Switch(_fixture.Run.AppId("Test App")));
                 Assert.True(TestClient.HasText(client.Read(), "Hello from the test app"));
-                client.Send(client.Switch(_fixture.AppId("Engine Test")));
+                client.Send(client.Switch(_fixture.Run.AppId("Engine Test")));
                 Assert.True(TestClient.ControlId(client.Read(), PelredexCode.KCmdTextField) > 0);
                 client.Send(client.Switch(99));
                 var terminate = TestClient.Sections(client.Read());
@@ -230,8 +220,8 @@ namespace Pelredex.Tests
                 var call = client.Frame(PelredexCode.KCmdFunc);
                 Assert.Equal((byte)PelredexCode.KCmdFunc, call[3]);
                 var section = TestClient.Sections(call)[0].Value;
-                Assert.Equal(new byte[] { (byte)PelredexCode.KCmdFuncCall, 1, 0 }, new[] { section[3], section[4], section[5] });
-                Assert.Equal(0x14, section[8]);
+                Assert.Equal(new byte[] { (byte)PelredexCode.KCmdFuncCall, (byte)PelredexFunctionCode.Positioning, 0 }, new[] { section[3], section[4], section[5] });
+                Assert.Equal((byte)PelredexPositioningSubcode.Init, section[8]);
                 var position = client.FunctionResult(PelredexFunctionCode.Positioning, BitConverter.ToUInt16(section, 6));
                 position.Add8(2);
                 position.Add8(0);
@@ -246,11 +236,11 @@ namespace Pelredex.Tests
                 _run.WaitFor(client.ClientId + ") Engine Test: Position OK 59.9 30.3 12");
 
                 client.Send(client.Key('2'));
-                Assert.Equal(0x15, TestClient.Sections(client.Frame(PelredexCode.KCmdFunc))[0].Value[8]);
+                Assert.Equal((byte)PelredexPositioningSubcode.Stop, TestClient.Sections(client.Frame(PelredexCode.KCmdFunc))[0].Value[8]);
 
                 client.Send(client.Key('3'));
                 section = TestClient.Sections(client.Frame(PelredexCode.KCmdFunc))[0].Value;
-                Assert.Equal(2, section[4]);
+                Assert.Equal((byte)PelredexFunctionCode.Barcodes, section[4]);
                 var barcode = client.FunctionResult(PelredexFunctionCode.Barcodes, BitConverter.ToUInt16(section, 6));
                 foreach (var text in new[] { "4006381333931", "EAN13" })
                 {
@@ -276,7 +266,7 @@ namespace Pelredex.Tests
                     client.Send(client.Key('4'));
                     string push;
                     Assert.True(pushes.TryTake(out push, 30000));
-                    Assert.Equal(client.ClientId + " " + _fixture.AppId("Engine Test") + " Hello push", push);
+                    Assert.Equal(client.ClientId + " " + _fixture.Run.AppId("Engine Test") + " Hello push", push);
                 }
             }
             finally
@@ -356,16 +346,8 @@ namespace Pelredex.Tests
             int images = 18 + TestClient.Sections(frame, 18).TakeWhile(s => s.Key != PelredexCode.KCmdImages).Sum(s => s.Value.Length);
             var reference = frame.Skip(images + 6).Take(4).Concat(new byte[] { 8, 0, 8, 0 }).ToArray();
             Array.Clear(frame, images + 6, 4);
-            for (int i = Find(frame, reference); i > 0; i = Find(frame, reference))
+            for (int i = TestClient.IndexOf(frame, reference); i > 0; i = TestClient.IndexOf(frame, reference))
                 Array.Clear(frame, i, 4);
-        }
-
-        private static int Find(byte[] data, byte[] bytes)
-        {
-            for (int i = 0; i + bytes.Length <= data.Length; i++)
-                if (data.Skip(i).Take(bytes.Length).SequenceEqual(bytes))
-                    return i;
-            return -1;
         }
     }
 
@@ -421,5 +403,4 @@ namespace Pelredex.Tests
             }
         }
     }
-
 }

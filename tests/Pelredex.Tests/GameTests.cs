@@ -40,7 +40,7 @@ namespace Pelredex.Tests
         private void Play()
         {
             Run.WaitFor("KCmdScreen", 120);
-            uint template = AppId("Game Template"), game = AppId("Count To Three");
+            uint template = Run.AppId("Game Template"), game = Run.AppId("Count To Three");
 
             var ann = Open("ann", game);
             Press(ann, 1, "ann register", "Как к Вам обращаться?");
@@ -97,12 +97,6 @@ namespace Pelredex.Tests
             Press(bob, 0, "bob logged off", "Напомните Ваше имя:");
             Expect(ann, "ann alone again", "Других игроков пока нет...");
             Enter(bob, "bob", "bob logged in", "Выберите противника", "ann");
-        }
-
-        private uint AppId(string name)
-        {
-            string line = Run.Output.Split('\n').First(l => l.Contains("\"" + name + "\" registered: "));
-            return uint.Parse(line.Substring(line.LastIndexOf(' ') + 1));
         }
 
         private sealed class Player

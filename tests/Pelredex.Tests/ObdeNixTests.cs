@@ -22,7 +22,6 @@ namespace Pelredex.Tests
     /// </summary>
     public class ObdeNixTests
     {
-
         [Fact]
         public void PushServerDropsACutMessage()
         {
@@ -181,7 +180,7 @@ namespace Pelredex.Tests
         private static PelredexChannel[] Channels(PelredexCommand login) =>
             (PelredexChannel[])Child(login, PelredexCode.KCmdDirectory).GetFieldByName("Channel List");
 
-        private static readonly Type BinaryMessage = typeof(PhoneType).Assembly.GetType("Pelredex.Subcore.PelredexBinaryMessage");
+        private static readonly Type BinaryMessage = typeof(Pelredex.Subcore.MApp).Assembly.GetType("Pelredex.Subcore.PelredexBinaryMessage");
 
         private static object EngineMessage() => Call(null, "GetInstance");
 

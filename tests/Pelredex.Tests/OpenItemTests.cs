@@ -16,11 +16,8 @@ namespace Pelredex.Tests
     /// 006 OpenItem's jobs that need no running Visual Studio, on the model files in Data/ and the
     /// built DLLs beside the tests.
     /// </summary>
-    [Collection("TorlaVo models")]
     public class OpenItemTests
     {
-        private static string BinDir { get { return AppDomain.CurrentDomain.BaseDirectory; } }
-
         [Fact]
         public void ValidationTellsWhetherTheApplicationUsesTheAppTemplate()
         {
@@ -38,7 +35,7 @@ namespace Pelredex.Tests
         [Fact]
         public void ProcessAssemblyWritesTheServicesMessageAsSource()
         {
-            string source = GetInfo.ProcessAssembly("Pelredex.TestService.dll", BinDir);
+            string source = GetInfo.ProcessAssembly("Pelredex.TestService.dll", EngineRun.BinDir);
 
             string[] lines = source.Split(new[] { Environment.NewLine }, StringSplitOptions.None);
             Assert.Equal("public class OrderMsg : IntMessage", lines[0]);
@@ -53,7 +50,7 @@ namespace Pelredex.Tests
         [Fact]
         public void ProcessAssemblyWithoutAMessageSubclassSaysSo()
         {
-            Assert.Equal("Should be defined the component", GetInfo.ProcessAssembly("ServerCore.dll", BinDir));
+            Assert.Equal("Should be defined the component", GetInfo.ProcessAssembly("ServerCore.dll", EngineRun.BinDir));
         }
 
         [Fact]
@@ -102,7 +99,7 @@ namespace Pelredex.Tests
         {
             // The factory hooks assembly resolution of the domain that calls it, so it runs in a
             // domain of its own.
-            AppDomain caller = AppDomain.CreateDomain("OpenItemCaller", null, new AppDomainSetup { ApplicationBase = BinDir });
+            AppDomain caller = AppDomain.CreateDomain("OpenItemCaller", null, new AppDomainSetup { ApplicationBase = EngineRun.BinDir });
             try
             {
                 var factory = (DrabeRenFactory)caller.CreateInstanceAndUnwrap(typeof(DrabeRenFactory).Assembly.FullName, typeof(DrabeRenFactory).FullName);

@@ -14,12 +14,11 @@ namespace Pelredex.Tests
     /// 008 TorlaVo's models on the modeling stand-in: loading and saving .torlavo files (Data/) and
     /// the designer's rules that run without a window.
     /// </summary>
-    [Collection("TorlaVo models")]
     public class TorlaVoTests
     {
         internal static string DataFile(string name)
         {
-            return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", name);
+            return Path.Combine(EngineRun.BinDir, "Data", name);
         }
 
         private static ComponentModel Load(string file, out SerializationResult result)

@@ -15,7 +15,6 @@ namespace Pelredex.Authentification.DBManagers
     internal class ExternalDB : DBManagerBase
     {
         readonly SNWorker Worker;
-        readonly AuthService Owner;
 
         /// <summary>
         /// The stored users indexed are those of the worker's target, which it saves them with.
@@ -24,7 +23,6 @@ namespace Pelredex.Authentification.DBManagers
             : base(worker.Target.Service, worker.Target.Type, service, publishInterface)
         {
             Worker = worker;
-            Owner = service;
             worker.DBM = this;
             worker.Owner = service;
         }
@@ -80,7 +78,7 @@ namespace Pelredex.Authentification.DBManagers
                     user = GetUser(UserDBId[UserNameUserId[msg.userName]]);
                 // The service checks the password: the worker signs in there and hands the message
                 // back through AuthService.RetranslateMessage.
-                Owner.AwaitForMessage();
+                Worker.Owner.AwaitForMessage();
                 Worker.LogIn(msg, user as ExternalUser, "");
                 return;
             }

@@ -11,7 +11,7 @@ namespace Pelredex.Authentification.SocialNetworks
     /// <summary>
     /// The RedirectParser of VKWorker and FBWorker: fills the provider's login page as a user
     /// would, posting its hidden inputs with the login as "email" and the password as "pass" (the
-    /// fields of both providers' forms), and follows the redirects until one carries the code.
+    /// fields of both providers' forms), and reads the code from the redirect it answers.
     /// </summary>
     static class LoginForm
     {
@@ -27,37 +27,26 @@ namespace Pelredex.Authentification.SocialNetworks
             foreach (Match input in Regex.Matches(html, "<input[^>]*type=\"hidden\"[^>]*name=\"([^\"]*)\"[^>]*value=\"([^\"]*)\"", RegexOptions.IgnoreCase))
                 fields.Append("&" + input.Groups[1].Value + "=" + HttpUtility.UrlEncode(HttpUtility.HtmlDecode(input.Groups[2].Value)));
 
-            var cookies = new CookieContainer();
-            if (page.Headers["Set-Cookie"] != null)
-                cookies.SetCookies(page.ResponseUri, page.Headers["Set-Cookie"]);
             var uri = new Uri(page.ResponseUri, HttpUtility.HtmlDecode(form.Groups[1].Value));
             var request = (HttpWebRequest)WebRequest.Create(uri);
             request.Method = "POST";
             request.ContentType = "application/x-www-form-urlencoded";
             byte[] data = Encoding.UTF8.GetBytes(fields.ToString());
             request.ContentLength = data.Length;
-            request.CookieContainer = cookies;
             request.AllowAutoRedirect = false;
             using (var stream = await request.GetRequestStreamAsync())
                 stream.Write(data, 0, data.Length);
-            for (int redirect = 0; redirect < 10; redirect++)
-            {
-                string location;
-                using (var response = await request.GetResponseAsync())
-                    location = response.Headers["Location"];
-                // A page instead of a redirect is the login form again: the password was refused.
-                if (location == null)
-                    return new RedirectResult(SNLogInError.AuthorizationFailed);
-                uri = new Uri(uri, location);
-                var query = HttpUtility.ParseQueryString(uri.Query.TrimStart('?') + "&" + uri.Fragment.TrimStart('#'));
-                if (query["code"] != null)
-                    return new RedirectResult(SNLogInError.Success, query["code"]);
-                if (query["error"] != null)
-                    return new RedirectResult(SNLogInError.AuthorizationFailed);
-                request = (HttpWebRequest)WebRequest.Create(uri);
-                request.CookieContainer = cookies;
-                request.AllowAutoRedirect = false;
-            }
+            string location;
+            using (var response = await request.GetResponseAsync())
+                location = response.Headers["Location"];
+            // A page instead of a redirect is the login form again: the password was refused.
+            if (location == null)
+                return new RedirectResult(SNLogInError.AuthorizationFailed);
+            var query = HttpUtility.ParseQueryString(new Uri(uri, location).Query);
+            if (query["code"] != null)
+                return new RedirectResult(SNLogInError.Success, query["code"]);
+            if (query["error"] != null)
+                return new RedirectResult(SNLogInError.AuthorizationFailed);
             return new RedirectResult(SNLogInError.RedirectExpected);
         }
     }

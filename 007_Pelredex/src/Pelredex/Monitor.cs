@@ -1474,7 +1474,15 @@ namespace Pelredex
             this._logFile = logFile;
 
             AppDomain.CurrentDomain.UnhandledException += this.Domain_UnhandledException;
-            try { AppDomain.MonitoringIsEnabled = true; } catch (NotImplementedException) { }
+            try
+            {
+                AppDomain.MonitoringIsEnabled = true;
+            }
+            catch (NotImplementedException)
+            {
+                // Mono has no AppDomain monitoring: the watchdog's processor and memory checks fail
+                // and are logged.
+            }
 
 
 		    if (logFile)

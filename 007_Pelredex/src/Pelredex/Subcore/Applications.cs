@@ -331,15 +331,15 @@ namespace Pelredex.Subcore
         internal override async Task Main()
         {
             Trace.LogWrite("*** Loader started ***");
-            // Application dlls are only queued here and loaded later in the action loop, while
-            // libraries below are loaded right away, so every library is registered before any app
-            // dll is handled.
             // Mono looks for the references of a shadow-copied dll beside its copy only; they
             // are taken from App and Library, as .NET takes them beside the original.
             AppDomain.CurrentDomain.AssemblyResolve += (sender, args) =>
                 new[] { PelredexEnvironment.AppDirectory, PelredexEnvironment.LibraryDirectory }.
                     Select(dir => System.IO.Path.Combine(dir, new AssemblyName(args.Name).Name + ".dll")).
                     Where(System.IO.File.Exists).Select(System.Reflection.Assembly.LoadFrom).FirstOrDefault();
+            // Application dlls are only queued here and loaded later in the action loop, while
+            // libraries below are loaded right away, so every library is registered before any app
+            // dll is handled.
             var files = System.IO.Directory.EnumerateFiles(PelredexEnvironment.AppDirectory, "*.dll");
             files.ForEach(file => AddAction(new Action(ActionType.LoadDll, file)));
             files = System.IO.Directory.EnumerateFiles(PelredexEnvironment.LibraryDirectory, "*.dll");

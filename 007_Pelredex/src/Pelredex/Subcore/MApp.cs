@@ -165,18 +165,8 @@ namespace Pelredex.Subcore
         /// </summary>
         public async Task Wait(EventType type)
         {
-            if (type == EventType.Any)
-            {
-                await Wait();
-                return;
-            }
             await WaitFor(type);
             Dispatch(type);
-        }
-
-        protected static Task Sleep(int mills)
-        {
-            return Task.Delay(mills);
         }
 
         /// <summary>
@@ -487,7 +477,7 @@ namespace Pelredex.Subcore
 
         internal void InternalTrace(string message)
         {
-            Subcore.Trace.LogWrite("(" + ClientID + ") " + Name + ": " + message);
+            Trace(message);
         }
 
         #endregion

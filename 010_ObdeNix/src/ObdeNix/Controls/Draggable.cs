@@ -26,7 +26,7 @@ namespace ObdeNix.Controls
         }
 
         /// <summary>
-        /// Panels that stay above the others, such as the keypads, are counted apart by CanvasDrag.
+        /// Panels added with IsAlwaysVisible set stay above the others; CanvasDrag counts them apart.
         /// </summary>
         public bool IsAlwaysVisible { get; set; }
 

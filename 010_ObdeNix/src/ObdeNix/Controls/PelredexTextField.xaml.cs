@@ -17,8 +17,8 @@ namespace ObdeNix.Controls
         }
 
         /// <summary>
-        /// Both flags are dependency properties so the XAML can trigger on them. They have no
-        /// metadata, so both start false.
+        /// The flags are dependency properties so the XAML can trigger on them. They have no
+        /// metadata, so all start false.
         /// </summary>
         public static readonly DependencyProperty HasPelredexFocusProperty = DependencyProperty.Register("HasPelredexFocus", typeof(Boolean), typeof(PelredexTextField));
         public static readonly DependencyProperty IsLightSchemeProperty = DependencyProperty.Register("IsLightScheme", typeof(Boolean), typeof(PelredexTextField));
