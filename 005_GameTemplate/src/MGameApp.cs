@@ -1352,7 +1352,11 @@ namespace GameTemplate
 				loginTextLines1 = MultiStringMessage(LoginScreenText1.Text);
 			}
 			// Drawn again, the error text from X_Login leaves the screen it was on before.
-			(loginTextLines1.Parent as StackPanel)?.Children.Remove(loginTextLines1);
+			StackPanel loginParent = loginTextLines1.Parent as StackPanel;
+			if (loginParent != null)
+			{
+				loginParent.Children.Remove(loginTextLines1);
+			}
 			loginTextLines2 = MultiStringMessage(LoginScreenText2.Text);
 
 			// Writes savedState directly, so the next pass does not treat this as coming from Init

@@ -33,22 +33,6 @@ namespace Pelredex.Tests
         }
 
         [Fact]
-        public void EngineAnswersTheLoginAndTheParserReadsTheReply()
-        {
-            using (var run = new EngineRun("demo", new[] { "Pelredex.TestApp.dll" }))
-            {
-                run.WaitFor("KCmdScreen");
-                var emulator = new Emulator();
-                emulator.Login(1);
-                var reply = emulator.NextLogin();
-                Assert.Equal((byte)0, Child(reply, PelredexCode.KCmdLoginResponse).GetFieldByName("Code"));
-                var app = Channels(reply).Single();
-                Assert.Equal(1, app.ServiceId);
-                Assert.Equal("Test App", app.ServiceDescription);
-            }
-        }
-
-        [Fact]
         public void RefusedLoginBringsTheDirectoryAndTheNextLoginOnTheConnectionIsTaken()
         {
             using (var run = new EngineRun("demo", new[] { "Pelredex.TestApp.dll" }))
@@ -58,7 +42,9 @@ namespace Pelredex.Tests
                 emulator.Login(0);
                 var refused = emulator.NextLogin();
                 Assert.Equal((byte)2, Child(refused, PelredexCode.KCmdLoginResponse).GetFieldByName("Code"));
-                Assert.Equal(1, Channels(refused).Single().ServiceId);
+                var app = Channels(refused).Single();
+                Assert.Equal(1, app.ServiceId);
+                Assert.Equal("Test App", app.ServiceDescription);
 
                 emulator.Login(1);
                 Assert.Equal((byte)0, Child(emulator.NextLogin(), PelredexCode.KCmdLoginResponse).GetFieldByName("Code"));

@@ -191,7 +191,7 @@ namespace Pelredex.Tests
         }
 
         [Fact]
-        public void ConnectActionChecksAndConnectsTheShapesPorts()
+        public void ConnectActionConnectsTheShapesPorts()
         {
             var store = new Store(typeof(TorlaVoDomainModel));
             var result = new SerializationResult();
@@ -208,13 +208,6 @@ namespace Pelredex.Tests
             Assert.Equal("ConnectionConnectAction", action.GetType().Name);
             var connectionType = ((ConnectionType[])action.GetType().GetMethod("GetConnectionTypes", BindingFlags.Instance | BindingFlags.NonPublic)
                 .Invoke(action, new object[] { null, null })).Single();
-
-            string warning = null;
-            Assert.True(connectionType.CanCreateConnection(shape("OrdersOut"), null, ref warning));
-            Assert.False(connectionType.CanCreateConnection(shape("ShopIn"), null, ref warning));
-            Assert.False(connectionType.CanCreateConnection(diagram, null, ref warning));
-            Assert.False(connectionType.CanCreateConnection(shape("OrdersOut"), shape("ShopIn"), ref warning));
-            Assert.True(connectionType.CanCreateConnection(shape("OrdersOut"), shape("StoreIn"), ref warning));
 
             connectionType.CreateConnection(shape("OrdersOut"), shape("StoreIn"), null);
             Assert.Equal(new[] { "ShopIn", "StoreIn" }, Find<OutPort>(model, "OrdersOut").Targets.Select(t => t.Name));

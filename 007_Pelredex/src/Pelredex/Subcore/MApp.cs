@@ -117,7 +117,11 @@ namespace Pelredex.Subcore
             Interlocked.Increment(ref _readGeneration);
             if (API != null)
                 API.Suspend();
-            Post(() => Suspended?.Invoke(this, EventArgs.Empty));
+            Post(() =>
+            {
+                if (Suspended != null)
+                    Suspended(this, EventArgs.Empty);
+            });
         }
 
         /// <summary>
@@ -130,8 +134,16 @@ namespace Pelredex.Subcore
                 API.Resume();
             if (NSPipe != null)
                 StartReading();
-            Post(() => Resumed?.Invoke(this, EventArgs.Empty));
-            Post(() => Redrawed?.Invoke(this, EventArgs.Empty));
+            Post(() =>
+            {
+                if (Resumed != null)
+                    Resumed(this, EventArgs.Empty);
+            });
+            Post(() =>
+            {
+                if (Redrawed != null)
+                    Redrawed(this, EventArgs.Empty);
+            });
         }
 
         /// <summary>
@@ -154,7 +166,8 @@ namespace Pelredex.Subcore
         /// </summary>
         public async Task Wait()
         {
-            Waited?.Invoke(this, EventArgs.Empty);
+            if (Waited != null)
+                Waited(this, EventArgs.Empty);
             await WaitFor(EventType.Any);
             Dispatch(EventType.Any);
         }
@@ -285,23 +298,39 @@ namespace Pelredex.Subcore
 
         internal void PortRegisterResult(ushort port, PortRegistrationResult result)
         {
-            Post(() => PortRegistered?.Invoke(this, port, result));
+            Post(() =>
+            {
+                if (PortRegistered != null)
+                    PortRegistered(this, port, result);
+            });
         }
 
         internal void NewTcpConnection(ushort port, NSPort nsPort)
         {
             var pipe = new NSPipe(nsPort);
-            Post(() => NewConnectionReceived?.Invoke(this, port, pipe));
+            Post(() =>
+            {
+                if (NewConnectionReceived != null)
+                    NewConnectionReceived(this, port, pipe);
+            });
         }
 
         internal void TcpReceive(ushort port, int connectionId, Buffer data)
         {
-            Post(() => TcpRecieved?.Invoke(this, port, connectionId, data));
+            Post(() =>
+            {
+                if (TcpRecieved != null)
+                    TcpRecieved(this, port, connectionId, data);
+            });
         }
 
         internal void TcpClose(ushort port, int connectionId)
         {
-            Post(() => TcpClosed?.Invoke(this, port, connectionId));
+            Post(() =>
+            {
+                if (TcpClosed != null)
+                    TcpClosed(this, port, connectionId);
+            });
         }
 
         #endregion
@@ -405,7 +434,11 @@ namespace Pelredex.Subcore
             var code = (CommandCode)frame[3];
             if (code == CommandCode.KCmdInternalize)
             {
-                Post(() => Redrawed?.Invoke(this, EventArgs.Empty));
+                Post(() =>
+                {
+                    if (Redrawed != null)
+                        Redrawed(this, EventArgs.Empty);
+                });
                 return;
             }
             if (code != CommandCode.KCmdEvent && code != CommandCode.KCmdExternalize || end < PelredexParser.FrameHeaderSize)
@@ -425,24 +458,40 @@ namespace Pelredex.Subcore
                 switch (section.Code)
                 {
                     case CommandCode.KCmdControlData:
-                        controlData.Add(() => ControlDataRecieved?.Invoke(this, frame, sectionOffset, (int)section.Length));
+                        controlData.Add(() =>
+                        {
+                            if (ControlDataRecieved != null)
+                                ControlDataRecieved(this, frame, sectionOffset, (int)section.Length);
+                        });
                         break;
 
                     case CommandCode.KCmdKeyEvent:
                         var key = (char)PelredexParser.Get16(frame, data + 1, sectionEnd);
-                        events.Add(() => Inputted?.Invoke(this, new EventArgs<char>(key)));
+                        events.Add(() =>
+                        {
+                            if (Inputted != null)
+                                Inputted(this, new EventArgs<char>(key));
+                        });
                         break;
 
                     case CommandCode.KCmdControlEvent:
                         int controlId = PelredexParser.Get16(frame, data + 2, sectionEnd);
-                        events.Add(() => ControlTrigged?.Invoke(this, new EventArgs<int>(controlId)));
+                        events.Add(() =>
+                        {
+                            if (ControlTrigged != null)
+                                ControlTrigged(this, new EventArgs<int>(controlId));
+                        });
                         break;
 
                     case CommandCode.KCmdScreenResizeEvent:
                         var info = ConnDescr.ClientInfo;
                         info.ScreenSize = new GraphicsModel.PelredexSize(PelredexParser.Get16(frame, data, sectionEnd), PelredexParser.Get16(frame, data + 2, sectionEnd));
                         ConnDescr.ClientInfo = info;
-                        events.Add(() => ScreenResized?.Invoke(this, EventArgs.Empty));
+                        events.Add(() =>
+                        {
+                            if (ScreenResized != null)
+                                ScreenResized(this, EventArgs.Empty);
+                        });
                         break;
 
                     case CommandCode.KCmdClientCacheEvent:
@@ -450,11 +499,19 @@ namespace Pelredex.Subcore
                         var images = new List<int>();
                         for (int i = 0; i < count; i++)
                             images.Add((int)PelredexParser.Get32(frame, data + 2 + 4 * i, sectionEnd));
-                        events.Add(() => ImagesRemoved?.Invoke(this, images));
+                        events.Add(() =>
+                        {
+                            if (ImagesRemoved != null)
+                                ImagesRemoved(this, images);
+                        });
                         break;
 
                     case CommandCode.KCmdFuncResult:
-                        events.Add(() => FunctionReturned?.Invoke(this, frame, sectionOffset, sectionEnd));
+                        events.Add(() =>
+                        {
+                            if (FunctionReturned != null)
+                                FunctionReturned(this, frame, sectionOffset, sectionEnd);
+                        });
                         break;
                 }
                 offset = sectionEnd;
