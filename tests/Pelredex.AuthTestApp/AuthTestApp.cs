@@ -37,6 +37,15 @@ namespace Pelredex.AuthTestApp
             client.onPasswordForce += (user, clientId, sub) => _events.Add("Force");
             client.onDelete += (user, clientId, sub) => _events.Add("Delete");
             AuthObject users = service.GenerateTarget("users");
+            if (service.GetUserId(users, "mira") != -1)
+            {
+                // The engine started again on the main directory where mira logged in and out.
+                Report("restart", () => client.LogIn(users, "mira", "lantern7") + " " + client.LastAuthError + " " + client.CurToken.StrToken + " "
+                    + service.IsLogged(users, client.CurToken) + " " + client.SetPassword(users, "lantern8"));
+                Trace("Auth done");
+                while (true)
+                    await Wait();
+            }
             int ann = -1;
             Token token = null;
 
@@ -61,9 +70,13 @@ namespace Pelredex.AuthTestApp
             // A logout of a user that no API subscribed to keeps it logged, so its token verifies
             // and logs in again on another client.
             Report("verify token", () => service.LogOut(users, "ann") + " " + service.LogIn(users, 9, token));
+            // mira is registered before zed's id is freed (a freed id stays among the logged ones),
+            // and logs in and out once the events are traced.
+            int mira = service.Registration(users, "mira", "lantern7");
             Report("unregister", () => client.LogIn(users, "zed", "pz") + " " + admin.UnRegistration(users, "zed") + " " + service.GetUserId(users, "zed"));
             await Until("Delete");
             Trace("Auth events: " + string.Join(", ", _events));
+            Report("mira", () => (mira != -1) + " " + client.LogIn(users, "mira", "lantern7") + " " + client.CurToken.StrToken + " " + client.LogOut(users));
 
             string provider = Environment.GetEnvironmentVariable("PELREDEX_TEST_PROVIDER");
             AuthObject registered = null;

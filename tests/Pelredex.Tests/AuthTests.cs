@@ -129,6 +129,19 @@ namespace Pelredex.Tests
         }
 
         [Fact]
+        public void AStoredTokenIsTakenAfterTheEngineRestarts()
+        {
+            string[] first = Result("mira").Split(' ');
+            Assert.Equal("True True True", first[0] + " " + first[1] + " " + first[3]);
+            _fixture.Run.Stop();
+            using (var second = new EngineRun("demo", null, mainDir: _fixture.Run.MainDir))
+            {
+                second.WaitFor("Auth done", 120);
+                Assert.Equal("True NoError " + first[2] + " True True", second.Traced(": Auth restart: "));
+            }
+        }
+
+        [Fact]
         public void AnOAuth2ProviderIsRegisteredAndFoundByName()
         {
             Assert.Equal("OAuth2 OAuth2#DeveloperName#stand", Result("oauth2 register"));

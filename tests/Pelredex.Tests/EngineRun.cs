@@ -36,15 +36,18 @@ namespace Pelredex.Tests
 
         /// <summary>
         /// A host other than ConsoleServer is started with its arguments, where {0} stands for the
-        /// main directory.
+        /// main directory. The main directory of a stopped run starts the engine again as it was left.
         /// </summary>
-        internal EngineRun(string sandbox, string[] appDlls, string[] libraryDlls = null, string host = null, string hostArguments = "\"{0}\"")
+        internal EngineRun(string sandbox, string[] appDlls, string[] libraryDlls = null, string host = null, string hostArguments = "\"{0}\"", string mainDir = null)
         {
-            MainDir = Path.Combine(Path.GetTempPath(), "pelredex-" + Guid.NewGuid().ToString("N"));
-            Deploy(Path.Combine(MainDir, sandbox, "App"), appDlls);
-            Deploy(Path.Combine(MainDir, "Library"), libraryDlls ?? new string[0]);
-            Deploy(HostDir, new[] { host ?? "ConsoleServer.exe", "EmulatorStandIn.exe", "ServerCore.dll", "Newtonsoft.Json.dll",
-                "Microsoft.WindowsAzure.Storage.dll", "Microsoft.Azure.KeyVault.Core.dll" });
+            MainDir = mainDir ?? Path.Combine(Path.GetTempPath(), "pelredex-" + Guid.NewGuid().ToString("N"));
+            if (mainDir == null)
+            {
+                Deploy(Path.Combine(MainDir, sandbox, "App"), appDlls);
+                Deploy(Path.Combine(MainDir, "Library"), libraryDlls ?? new string[0]);
+                Deploy(HostDir, new[] { host ?? "ConsoleServer.exe", "EmulatorStandIn.exe", "ServerCore.dll", "Newtonsoft.Json.dll",
+                    "Microsoft.WindowsAzure.Storage.dll", "Microsoft.Azure.KeyVault.Core.dll" });
+            }
 
             string arguments = host != null ? Quote(Path.Combine(HostDir, host)) + " " + string.Format(hostArguments, MainDir)
                 : Quote(Path.Combine(HostDir, "ConsoleServer.exe")) + " " + Quote(MainDir) + " " + Quote(Path.Combine(HostDir, "EmulatorStandIn.exe")) + " " + Quote(sandbox);
@@ -157,7 +160,8 @@ namespace Pelredex.Tests
         }
 
         /// <summary>
-        /// Ends the stand-in's input, so the stand-in exits and the engine ends with it.
+        /// Ends the stand-in's input, so the stand-in exits and the engine ends with it, and lets
+        /// the next run have the machine's ports.
         /// </summary>
         internal int Stop(int seconds = 60)
         {
@@ -168,13 +172,13 @@ namespace Pelredex.Tests
                     _process.Kill();
             }
             _process.WaitForExit();
+            _lock.Stop();
             return _process.ExitCode;
         }
 
         public void Dispose()
         {
             Stop();
-            _lock.Stop();
             try { Directory.Delete(MainDir, true); Directory.Delete(HostDir, true); } catch (IOException) { }
         }
     }

@@ -145,6 +145,9 @@ namespace Pelredex.Authentification.DBManagers
                     // A ClientId of 0 means no client is bound.
                     if(o.ClientId != 0)
                         ClientUser.Add(o.ClientId, o.UserId);
+                    // The stored token is indexed again, so it is known after a restart.
+                    if (o._LastTokenStr != null)
+                        TokenUserId.Add(o._LastTokenStr, o.UserId);
                     // maxUserId ends as the highest stored id, so new ids start above it.
                     if (maxUserId < o.UserId)
                         maxUserId = o.UserId;
