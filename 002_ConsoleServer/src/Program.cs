@@ -28,15 +28,15 @@ namespace ConsoleServer
 			{
 				_serverEngine = new Pelredex.Monitor();
 
+				// Handlers are attached before the worker thread starts, so the sandbox's first
+				// events are seen.
+				_serverEngine.ServerMessageRecieved += ServerEngine_ServerMessageRecieved;
+				_serverEngine.MessageRecieved += serverEngine_MessageRecieved;
+				_serverEngine.UnhandledExceptionCaught += serverEngine_UnhandledExceptionCaught;
+				_serverEngine.SandboxStarted += _serverEngine_SandboxStarted;
+
                 new Thread(() =>
 				{
-					// Handlers are attached on the worker thread, so events raised before this
-					// runs are not seen.
-					_serverEngine.ServerMessageRecieved += ServerEngine_ServerMessageRecieved;
-					_serverEngine.MessageRecieved += serverEngine_MessageRecieved;
-					_serverEngine.UnhandledExceptionCaught += serverEngine_UnhandledExceptionCaught;
-					_serverEngine.SandboxStarted += _serverEngine_SandboxStarted;
-
 					_serverEngine.Main(new IPEndPoint(0, 5454), new IPEndPoint(0, 5445),slnPath, false);
 				}).Start();
     
