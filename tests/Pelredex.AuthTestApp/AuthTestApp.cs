@@ -70,10 +70,9 @@ namespace Pelredex.AuthTestApp
             // A logout of a user that no API subscribed to keeps it logged, so its token verifies
             // and logs in again on another client.
             Report("verify token", () => service.LogOut(users, "ann") + " " + service.LogIn(users, 9, token));
-            // mira is registered before zed's id is freed (a freed id stays among the logged ones),
-            // and logs in and out once the events are traced.
-            int mira = service.Registration(users, "mira", "lantern7");
             Report("unregister", () => client.LogIn(users, "zed", "pz") + " " + admin.UnRegistration(users, "zed") + " " + service.GetUserId(users, "zed"));
+            // mira takes zed's freed id, and logs in and out once the events are traced.
+            int mira = service.Registration(users, "mira", "lantern7");
             await Until("Delete");
             Trace("Auth events: " + string.Join(", ", _events));
             Report("mira", () => (mira != -1) + " " + client.LogIn(users, "mira", "lantern7") + " " + client.CurToken.StrToken + " " + client.LogOut(users));

@@ -126,6 +126,7 @@ namespace Pelredex.Authentification.DBManagers
                 UserNameUserId.Remove(user.UserName);
             if (ClientUser.ContainsKey(user.ClientId))
                 ClientUser.Remove(user.ClientId);
+            LoggedUsers.Remove(user.UserId);
             // The id goes back to the pool only after the record is gone.
             FreeUserId(user.UserId);
             return true;
