@@ -139,10 +139,9 @@ namespace Pelredex.Authentification
                     }
                     else if (AwaitingMessages > 0)
                     {
-                        while (AwaitingMessagesRecieved <= 0)
+                        while (System.Threading.Volatile.Read(ref AwaitingMessagesRecieved) <= 0)
                             System.Threading.Thread.Sleep(10);
-                        AwaitingMessages -= AwaitingMessagesRecieved;
-                        AwaitingMessagesRecieved = 0;
+                        AwaitingMessages -= System.Threading.Interlocked.Exchange(ref AwaitingMessagesRecieved, 0);
                     }
 
                     if (MSGQueue.Count > 0 || AwaitingMessages > 0)
@@ -167,7 +166,7 @@ namespace Pelredex.Authentification
         {
             Message.retranslate = true;
             MSGQueue.Enqueue(Message);
-            AwaitingMessagesRecieved++;
+            System.Threading.Interlocked.Increment(ref AwaitingMessagesRecieved);
         }
 
         void OnMessageReceive(PelredexInterface sender, EventArgs<IntMessage> e)
