@@ -93,17 +93,21 @@ namespace Pelredex.Authentification.DBManagers
 
         public bool SaveUser(AuthUser user)
         {
-            // The old stored copy is dropped so only one record per user remains.
-            if (user.DBId != -1)
-                DataBase.RemoveObject<AuthUser>(user.DBId);
+            int oldDBId = user.DBId;
+            int savedId;
 
             // Saves, removes that copy, and saves again until the second save returns the same
             // DBId that was written into the user. A DBId of -1 means the save failed.
             do
             {
                 DataBase.RemoveObject<AuthUser>(user.DBId = DataBase.SaveObject(user));
-                if (user.DBId == -1) return false;
-            } while (user.DBId != DataBase.SaveObject(user));
+                if (user.DBId == -1) { user.DBId = oldDBId; return false; }
+                savedId = DataBase.SaveObject(user);
+                if (savedId != user.DBId) DataBase.RemoveObject<AuthUser>(savedId);
+            } while (user.DBId != savedId);
+            // The old stored copy is dropped so only one record per user remains.
+            if (oldDBId != -1)
+                DataBase.RemoveObject<AuthUser>(oldDBId);
             // The indexes are updated only after the record is stored, so they never point at an
             // unsaved DBId.
             if (UserDBId.ContainsKey(user.UserId))
