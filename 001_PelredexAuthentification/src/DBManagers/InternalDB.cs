@@ -154,8 +154,10 @@ namespace Pelredex.Authentification.DBManagers
                     LoggedUsers.Add(user.UserId);
                     user.ClientId = msg.clientId;
                     user.IsLogged = true;
-                    if (user.LastToken.StrToken == null)
+                    if (user.LastToken.StrToken == null || user.LastToken.Expiration <= DateTime.Now)
                     {
+                        if (user.LastToken.StrToken != null)
+                            TokenUserId.Remove(user.LastToken.StrToken);
                         msg.token = ((InternalUser)user).GenerateToken();
                         TokenUserId.Add(user.LastToken.StrToken, user.UserId);
                     }
@@ -287,7 +289,7 @@ namespace Pelredex.Authentification.DBManagers
             SaveUser(user);
             msg.Respond(AuthError.NoError);
             List<int> subIds = new List<int>();
-            if (ClientToSubs[msg.clientId].Count > 1)
+            if (ClientToSubs.ContainsKey(msg.clientId) && ClientToSubs[msg.clientId].Count > 1)
             {
                 subIds.AddRange(ClientToSubs[msg.clientId]);
                 subIds.Remove(msg.subscriptionID);
