@@ -68,11 +68,14 @@ namespace Pelredex.DBService.BinaryDB
 
                 if (typeController != null)
                 {
-                    // The value stored here is the TypeInfo itself, not a BinaryDBTypeController.
-                    // Any later operation that casts this entry to BinaryDBTypeController<T,
-                    // AppType> will throw InvalidCastException.
-                    TypeControllers[typeName] = typeInfo;
-                    success = true;
+                    // The entry is replaced by a controller built from the new TypeInfo, so later
+                    // casts to BinaryDBTypeController<T, AppType> still succeed.
+                    BinaryDBTypeController<T, AppType> newTypeController = BinaryDBTypeController<T, AppType>.GetBinaryDBTypeController(typeInfo, DbContractAttributeType, DbMemberAttributeType, DbKeyAttributeType);
+                    if (newTypeController != null)
+                    {
+                        TypeControllers[typeName] = newTypeController;
+                        success = true;
+                    }
                 }
 
                 return success;
@@ -549,8 +552,8 @@ namespace Pelredex.DBService.BinaryDB
                 }
                 else
                 {
-                    // An entry replaced by UpdateTypeInfo holds a TypeInfo, so this cast throws
-                    // InvalidCastException for it.
+                    // An entry replaced by UpdateTypeInfo also holds a controller, so this cast
+                    // applies to it as well.
                     return ((BinaryDBTypeController<T, AppType>)TypeControllers[typeName]).GetTypeInfo();
                 }
             }
