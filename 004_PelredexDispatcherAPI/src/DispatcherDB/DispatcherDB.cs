@@ -223,7 +223,7 @@ namespace Pelredex.DispatcherAPI.DispatcherDB
         }
 
         /// <summary>
-        /// The type record is saved before the type check. The first call fixes uiType, and a later
+        /// The type record is saved after the type check. The first call fixes uiType, and a later
         /// info of another runtime type returns false without saving the info.
         /// </summary>
         public bool TSaveUserInfo<T>(int userId, T info)
@@ -233,7 +233,6 @@ namespace Pelredex.DispatcherAPI.DispatcherDB
                 UserId = userId,
                 Info = info
             };
-            this.MyUserInfoInit<T>(ui.Info);
             if (this.uiType == null)
             {
                 this.uiType = typeof(T);
@@ -245,6 +244,7 @@ namespace Pelredex.DispatcherAPI.DispatcherDB
                     return false;
                 }
             }
+            this.MyUserInfoInit<T>(ui.Info);
             return this.dbAPIExt.SaveObject<Pelredex.DispatcherAPI.DispatcherDB.DispatcherDBObjects.UserInfo<T>>(ui);
         }
 
@@ -287,7 +287,6 @@ namespace Pelredex.DispatcherAPI.DispatcherDB
                 DialogId = dialogId,
                 Info = info
             };
-            this.MyDialogInfoInit<T>(di.Info);
             if (this.diType == null)
             {
                 this.diType = typeof(T);
@@ -299,6 +298,7 @@ namespace Pelredex.DispatcherAPI.DispatcherDB
                     return false;
                 }
             }
+            this.MyDialogInfoInit<T>(di.Info);
             return this.dbAPIExt.SaveObject<Pelredex.DispatcherAPI.DispatcherDB.DispatcherDBObjects.DialogInfo<T>>(di);
         }
         private void MyDialogInfoInit<T>(T info)
