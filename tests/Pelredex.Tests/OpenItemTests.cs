@@ -92,6 +92,19 @@ namespace Pelredex.Tests
                     Thread.Sleep(100);
                 }
             }
+            // Text sent in two writes is kept whole.
+            using (var client = new TcpClient())
+            {
+                client.Connect(address, 11000);
+                client.GetStream().Write(text, 0, 7);
+                Thread.Sleep(200);
+                client.GetStream().Write(Encoding.ASCII.GetBytes("Store"), 0, 5);
+                for (int i = 0; AsynchronousSocketListener.Content != "deploy Store"; i++)
+                {
+                    Assert.True(i < 50, "the second write is missing: " + AsynchronousSocketListener.Content);
+                    Thread.Sleep(100);
+                }
+            }
         }
 
         [Fact]

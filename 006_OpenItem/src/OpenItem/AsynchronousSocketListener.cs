@@ -98,15 +98,25 @@ namespace OpenItem
             allDone.Set();
             // Get the socket that handles the client request.
             Socket listener = (Socket)ar.AsyncState;
-            Socket handler = listener.EndAccept(ar);
+            Socket handler = null;
+            try
+            {
+                handler = listener.EndAccept(ar);
 
-            // Create the state object.
-            StateObject state = new StateObject();
-            state.workSocket = handler;
-            // Only one receive is posted per connection, so text longer than 1024 bytes, or sent
-            // in several chunks, is only partly captured.
-            handler.BeginReceive(state.buffer, 0, StateObject.BufferSize, 0,
-                new AsyncCallback(ReadCallback), state);
+                // Create the state object.
+                StateObject state = new StateObject();
+                state.workSocket = handler;
+                // Each completed receive posts the next one until the client closes the
+                // connection, so longer text is captured chunk by chunk.
+                handler.BeginReceive(state.buffer, 0, StateObject.BufferSize, 0,
+                    new AsyncCallback(ReadCallback), state);
+            }
+            catch (System.Exception exp)
+            {
+                Connect.LogToFile(string.Format("AcceptCallback ->Exception {1} Time = {0}", DateTime.Now, exp.Message));
+                if (handler != null)
+                    handler.Close();
+            }
         }
 
         public static void ReadCallback(IAsyncResult ar)
@@ -118,10 +128,20 @@ namespace OpenItem
             Socket handler = state.workSocket;
 
             // Read data from the client socket. 
-            int bytesRead = handler.EndReceive(ar);
+            int bytesRead;
+            try
+            {
+                bytesRead = handler.EndReceive(ar);
+            }
+            catch (System.Exception exp)
+            {
+                Connect.LogToFile(string.Format("ReadCallback ->Exception {1} Time = {0}", DateTime.Now, exp.Message));
+                handler.Close();
+                return;
+            }
 
             // A zero-byte read means the client closed the connection. In that case nothing is
-            // stored and the socket is left open.
+            // stored and the socket is closed.
             if (bytesRead > 0)
             {
                 // There  might be more data, so store the data received so far.
@@ -130,7 +150,29 @@ namespace OpenItem
                     Connect.LogToFile(string.Format("StartListening ->ReadCallback {1} ,Time = {0}", DateTime.Now, state.sb.ToString()));
                     // Bytes are decoded as ASCII, so any non-ASCII byte becomes '?'.
                     AsynchronousSocketListener.Content = state.sb.ToString();
+                    try
+                    {
+                        handler.BeginReceive(state.buffer, 0, StateObject.BufferSize, 0,
+                            new AsyncCallback(ReadCallback), state);
+                    }
+                    catch (System.Exception exp)
+                    {
+                        Connect.LogToFile(string.Format("ReadCallback ->Exception {1} Time = {0}", DateTime.Now, exp.Message));
+                        handler.Close();
+                    }
                 }
+            else
+            {
+                try
+                {
+                    handler.Shutdown(SocketShutdown.Both);
+                }
+                catch (System.Exception exp)
+                {
+                    Connect.LogToFile(string.Format("ReadCallback ->Exception {1} Time = {0}", DateTime.Now, exp.Message));
+                }
+                handler.Close();
+            }
         }
     }
 }
