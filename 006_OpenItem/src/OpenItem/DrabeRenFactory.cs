@@ -44,8 +44,10 @@ namespace OpenItem
         {
             try
             {
-                // Every failed resolution, whatever assembly was requested, is answered with
-                // ServerCore.dll from this assembly's own folder.
+                // A failed resolution of ServerCore is answered with
+                // ServerCore.dll from this assembly's own folder; other requests stay unresolved.
+                if (!string.Equals(new AssemblyName(args.Name).Name, "ServerCore", StringComparison.OrdinalIgnoreCase))
+                    return null;
                 string fileName = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\ServerCore.dll";
                 return Assembly.LoadFrom(fileName);
             }
