@@ -38,9 +38,9 @@ namespace OpenItem
         internal static DTE2 GetCurrentById(int id)
         {
             // Running IDE instances register under the moniker
-            // "!VisualStudio.DTE.<major>.<minor>:<process id>". This version takes the version
-            // from GetVsVersion, so it only matches the last registered version.
-            string su = String.Format("!VisualStudio.DTE.{0}:{1}", GetVsVersion(), id);
+            // "!VisualStudio.DTE.<major>.<minor>:<process id>". Any version is accepted, so only
+            // the process id has to match.
+            string su = String.Format(":{0}", id);
             IRunningObjectTable ro;
             GetRunningObjectTable(0, out ro);
             IEnumMoniker em;
@@ -55,7 +55,7 @@ namespace OpenItem
                 IBindCtx bc;
                 CreateBindCtx(0, out bc);
                 string s; m[0].GetDisplayName(bc, null, out s);
-                if (s == su)
+                if (s.StartsWith("!VisualStudio.DTE.") && s.EndsWith(su))
                 {
                     object obj;
                     ro.GetObject(m[0], out obj);
@@ -176,10 +176,10 @@ namespace OpenItem
         {
             string temp_dir;
             string output_dir;
-            // GetBaseProjectPath returns a path without a trailing separator, so "C:\Sol" becomes
-            // "C:\SolTemp\", a sibling folder rather than a subfolder.
-            temp_dir = string.Format(@"{0}Temp\", GetBaseProjectPath());
-            output_dir = string.Format(@"{0}Output\", GetBaseProjectPath());
+            // GetBaseProjectPath returns a path without a trailing separator, so one is added and
+            // "C:\Sol" becomes "C:\Sol\Temp\".
+            temp_dir = string.Format(@"{0}\Temp\", GetBaseProjectPath());
+            output_dir = string.Format(@"{0}\Output\", GetBaseProjectPath());
             if (!Directory.Exists(temp_dir))
             {
                 Directory.CreateDirectory(temp_dir);
@@ -231,12 +231,13 @@ namespace OpenItem
                             type.IsPublic ? "public" : "internal",
                             type.Name));
                         sb.Append("(");
-                        // Parameters of all declared constructors are written into one list, with
-                        // no comma between constructors. Two constructors (int a) and (string b)
-                        // produce "(Int32 ast b String)" style runs like "Int32 aString b".
+                        // Parameters of all declared constructors are written into one list,
+                        // separated by commas.
                         foreach (ConstructorInfo ci in type.GetTypeInfo().DeclaredConstructors)
                         {
                             int count = ci.GetParameters().Count();
+                            if (count > 0 && sb[sb.Length - 1] != '(')
+                                sb.Append(",");
                             foreach (ParameterInfo pi in ci.GetParameters())
                             {
                                 count--;
@@ -355,9 +356,9 @@ namespace OpenItem
         }
         internal static string GetBaseApplicationDataPath()
         {
-            // As with Temp and Output, there is no separator between the solution folder and
+            // As with Temp and Output, a separator is placed between the solution folder and
             // "Data\".
-            string basePath = String.Format(@"{0}Data\", GetBaseProjectPath());
+            string basePath = String.Format(@"{0}\Data\", GetBaseProjectPath());
             if (!Directory.Exists(basePath))
                 Directory.CreateDirectory(basePath);
             return basePath;
