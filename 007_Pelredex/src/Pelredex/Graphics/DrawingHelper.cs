@@ -62,7 +62,7 @@ namespace Pelredex.Graphics
 			case WrapMode.Scale:
 				// A zero or negative target gives no brush, so the method returns null.
 				if(rect.Size.Width > 0 && rect.Size.Height > 0) {
-					using(var workImg=  new System.Drawing.Bitmap((int) rect.Width, (int) rect.Height)) {
+					using(var workImg=  new System.Drawing.Bitmap(Math.Max(1, (int) rect.Width), Math.Max(1, (int) rect.Height))) {
 						using(System.Drawing.Graphics graphic = System.Drawing.Graphics.FromImage(workImg)) {
 							var srcRect = new System.Drawing.Rectangle(0, 0, brush.Image.GdiImage.Width, brush.Image.GdiImage.Height);
 							var dstRect = new System.Drawing.Rectangle(0, 0, workImg.Width, workImg.Height);
