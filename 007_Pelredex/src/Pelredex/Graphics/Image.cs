@@ -134,9 +134,9 @@ namespace Pelredex.Graphics
                 Type = ImageType.LineImage;            
 
             // GDI+ needs the stream kept open for the whole life of an image read from it; here
-            // the stream is disposed right after loading.
-            using(var ms = new MemoryStream(buffer, offset, length))
-                GdiImage = System.Drawing.Image.FromStream(ms);
+            // the stream is left open for as long as the image lives.
+            var ms = new MemoryStream(buffer, offset, length);
+            GdiImage = System.Drawing.Image.FromStream(ms);
 
             EncodingFormat = encodingFormat;
 
