@@ -159,11 +159,11 @@ namespace Pelredex.Graphics
 
         protected override Size ArrangeOverride(Size finalSize)
         {
-            var startPoint = Point.Empty;
-            var endPoint = Point.Empty;
+            var startPoint = StartPoint;
+            var endPoint = EndPoint;
 
             // Directional endpoints are used only when both explicit points are empty; if either
-            // is set, both endpoints stay at the origin here.
+            // is set, the explicit points are used here.
             if (StartPoint == Point.Empty && EndPoint == Point.Empty)
             {
                 switch (_lineDirection)
@@ -232,8 +232,8 @@ namespace Pelredex.Graphics
         internal override void Draw(IPainter painter)
         {
             PelredexSize panelSize = new PelredexSize(Painter.PhysicalWidth, Painter.PhysicalHeight);
-            var sPoint = Point.Empty;
-            var ePoint = Point.Empty;
+            var sPoint = StartPoint;
+            var ePoint = EndPoint;
             // Directional endpoints come from the measured size minus padding.
             var finalSize = Padding.ApplyTo(new Size(_model.MeasuredSize), panelSize);
             if (StartPoint == Point.Empty && EndPoint == Point.Empty)
