@@ -366,7 +366,7 @@ namespace Pelredex.Graphics
                 Painter = app.Screen.Painter;
                 // IDs come from a static counter that starts at 1 and is shared by all handlers of
                 // all apps. It is not incremented atomically.
-                CallID = callIdCounter++;
+                CallID = callIdCounter++ & 0xFFFF;
                 RC = FunctionRC.None;
             }
 
