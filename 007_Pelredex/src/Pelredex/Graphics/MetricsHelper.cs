@@ -15,12 +15,12 @@ namespace Pelredex.Graphics
 		}
 		
 		public static System.Drawing.Size ToGdi(this Size size) {
-			// Capped so that adding 0.5 and rounding cannot exceed Int32.MaxValue.
+			// Capped so that rounding up cannot exceed Int32.MaxValue.
 			if(size.Width > Int32.MaxValue - 1) size = new Size(Int32.MaxValue - 1, size.Height);
 			if(size.Height > Int32.MaxValue - 1) size = new Size(size.Width, Int32.MaxValue - 1);
-			// Convert.ToInt32 rounds half to even, so with +0.5 a value of 2.0 gives 2.5 and then
-			// 2, while 2.5 gives 3.
-			return new System.Drawing.Size(Convert.ToInt32(size.Width + 0.5), Convert.ToInt32(size.Height + 0.5));
+			// Rounds up, so a value of 2.0 gives 2 and 3.0 gives 3,
+			// while 2.5 gives 3.
+			return new System.Drawing.Size(Convert.ToInt32(Math.Ceiling(size.Width)), Convert.ToInt32(Math.Ceiling(size.Height)));
 		}
 		
 		public static Size FromGdi(this System.Drawing.Size size) {
