@@ -233,10 +233,10 @@ namespace Pelredex.Graphics
       {
         string value = attr.Value;
 
-        // The pattern is not anchored, so any text containing '#' followed by four to six hex
-        // digits takes the colour path. Colour parsing then decides, and the default is used if
-        // that returns null.
-        if (Regex.IsMatch(value, @"#[0-9a-fA-F]{4,6}"))
+        // The pattern is anchored at the start, so only text beginning with '#' followed by four to
+        // six hex digits takes the colour path. Colour parsing then decides, and the default is used
+        // if that returns null.
+        if (Regex.IsMatch(value, @"^#[0-9a-fA-F]{4,6}"))
         {
           //A color expression
           Color color = LoadPropertyColor(element, propertyName, null);
