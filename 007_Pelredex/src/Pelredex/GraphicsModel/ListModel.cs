@@ -206,6 +206,7 @@ namespace Pelredex.GraphicsModel
 
             if (Orientation == PelredexOrientation.Horizontal)
             {
+                double offset = Padding.Top;
                 foreach (var child in _children)
                 {
                     child.Arrange();
@@ -226,11 +227,13 @@ namespace Pelredex.GraphicsModel
                             surplus = 0;
                             break;
                     }
-                    child.Position = new PelredexPoint (child.Margin.Left + surplus, child.Margin.Top);
+                    child.Position = new PelredexPoint (Padding.Left + child.Margin.Left + surplus, offset + child.Margin.Top);
+                    offset += child.Margin.Top + child.MeasuredSize.Height + child.Margin.Bottom;
                 }
             }
             else
             {
+                double offset = Padding.Left;
                 foreach (var child in _children)
                 {
                     child.Arrange();
@@ -247,7 +250,8 @@ namespace Pelredex.GraphicsModel
                             surplus = 0;
                             break;
                     }
-                    child.Position = new PelredexPoint(child.Margin.Left, child.Margin.Top + surplus);
+                    child.Position = new PelredexPoint(offset + child.Margin.Left, Padding.Top + child.Margin.Top + surplus);
+                    offset += child.Margin.Left + child.MeasuredSize.Width + child.Margin.Right;
                 }
             }
         }
