@@ -43,7 +43,8 @@ namespace Pelredex.GraphicsModel
         [DebuggerStepThrough]
         public override int GetHashCode()
         {
-            return this.Width.GetHashCode() ^ this.Height.GetHashCode();
+            // Equality uses a tolerance, so sizes that compare equal must share one hash value.
+            return 0;
         }
         [DebuggerStepThrough]
         public static bool operator ==(PelredexSize x, PelredexSize y)
