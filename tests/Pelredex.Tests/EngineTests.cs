@@ -298,6 +298,12 @@ namespace Pelredex.Tests
                 socket.GetStream().Write(Handshake(7002), 0, 6);
                 Assert.Equal(1, socket.GetStream().ReadByte());
             }
+            using (var socket = new TcpClient("127.0.0.1", 5445))
+            {
+                // A client that ends before its handshake is closed unanswered.
+                socket.Client.Shutdown(SocketShutdown.Send);
+                Assert.Equal(-1, socket.GetStream().ReadByte());
+            }
         }
 
         /// <summary>

@@ -759,9 +759,9 @@ namespace Pelredex
 			    else
 			        sandbox.ShortReloadingCount = 0;
 
-                await Task.Factory.StartNew(() =>
+                Task.Factory.StartNew(() =>
 					this.UnloadSandbox(sandbox)
-				);
+				).Wait();
 
 				if(sandbox.ShortReloadingCount >= 5)
 				{
@@ -1270,7 +1270,7 @@ namespace Pelredex
 			{
 				SslStream sslStream = new SslStream(networkStream);
 
-				await sslStream.AuthenticateAsServerAsync(this._sslCertificate, false, SslProtocols.Tls11 | SslProtocols.Tls12 | SslProtocols.Default, false);
+				await sslStream.AuthenticateAsServerAsync(this._sslCertificate, false, SslProtocols.Tls | SslProtocols.Tls11 | SslProtocols.Tls12, false);
 
 				this.AddAction(new Action(ActionType.NewClientConnection, sslStream));
 			}
@@ -1434,11 +1434,20 @@ namespace Pelredex
 
 		private void serviceRecieve_Completed(Object sender, SocketAsyncEventArgs e)
 		{
-			uint certId = BitConverter.ToUInt32(e.Buffer, 0);
-			ushort port = BitConverter.ToUInt16(e.Buffer, 4);
 			Socket socket = e.UserToken as Socket;
 
 			e.Completed -= serviceRecieve_Completed;
+
+			if (e.SocketError != SocketError.Success || e.BytesTransferred < 6)
+			{
+				socket.Close();
+				this._servicePortBufferPool.ReturnBuffer(e.Buffer);
+				e.Dispose();
+				return;
+			}
+
+			uint certId = BitConverter.ToUInt32(e.Buffer, 0);
+			ushort port = BitConverter.ToUInt16(e.Buffer, 4);
 
 			CertificateDescr descr;
 			
