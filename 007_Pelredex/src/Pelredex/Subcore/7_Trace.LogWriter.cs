@@ -46,8 +46,8 @@ namespace Pelredex.Subcore
                 string log;
                 do
                 {
-                    // Once _running is false, messages still queued are not written.
-                    while (_running && _logQueue.TryDequeue(out log))
+                    // Every queued message is written, even after Close.
+                    while (_logQueue.TryDequeue(out log))
                     {
                         await writer.WriteLineAsync(
                             "[" + DateTime.Now.ToString("s") + "] " + log);
@@ -72,6 +72,11 @@ namespace Pelredex.Subcore
                     await Wait();
                 }
                 while (_running);
+                while (_logQueue.TryDequeue(out log))
+                {
+                    await writer.WriteLineAsync(
+                        "[" + DateTime.Now.ToString("s") + "] " + log);
+                }
             }
             finally
             {
