@@ -277,9 +277,12 @@ namespace Pelredex.Subcore
                                     unloadedDescr.AppClass = typeDescr.AppClass;
                                     typeDescr = unloadedDescr;
 
-                                    // An id still present in _appTypes means the previous load was
-                                    // never unloaded. The duplicate is logged and dropped.
-                                    if (_appTypes.ContainsKey(typeDescr.AppId))
+                                    // An id still present in _appTypes or _services means the
+                                    // previous load was never unloaded. The duplicate is logged and
+                                    // dropped.
+                                    if (typeDescr.AppClass.IsSubclassOf(typeof(PelredexService))
+                                        ? _services.ContainsKey(typeDescr.AppId)
+                                        : _appTypes.ContainsKey(typeDescr.AppId))
                                     {
                                         Trace.LogWrite("App with such UID already exists: " + typeDescr.UID);
                                         break;
@@ -436,16 +439,23 @@ namespace Pelredex.Subcore
                                 else
                                 {
                                     var mapp2 = action.Info as MApp;
-                                    mapp2.ConnDescr.Pipe.Close();
-                                    mapp2.ConnDescr.LastBuffer = null;
-                                    _connectedClients.Remove(mapp2.ConnDescr.ClientId);
+                                    var isCurrent = mapp2.ConnDescr.CurrentApp == mapp2;
+                                    if (isCurrent)
+                                    {
+                                        mapp2.ConnDescr.Pipe.Close();
+                                        mapp2.ConnDescr.LastBuffer = null;
+                                        _connectedClients.Remove(mapp2.ConnDescr.ClientId);
+                                    }
                                     // The app is removed from the descriptor so a later StartApp
                                     // creates a fresh instance instead of resuming a dead one.
                                     mapp2.ConnDescr.RemoveApp(mapp2.AppId);
-                                    mapp2.ConnDescr.CurrentApp = null;
-                                    mapp2.ConnDescr.CurrentAppId = 0;
+                                    if (isCurrent)
+                                    {
+                                        mapp2.ConnDescr.CurrentApp = null;
+                                        mapp2.ConnDescr.CurrentAppId = 0;
 
-                                    _proxy.Disconnected(mapp2.ConnDescr.ClientId, mapp2.ConnDescr.SessionId);
+                                        _proxy.Disconnected(mapp2.ConnDescr.ClientId, mapp2.ConnDescr.SessionId);
+                                    }
                                 }
                                 break;
 
