@@ -204,12 +204,19 @@ namespace Pelredex.Subcore
         {
         }
         /// <summary>
-        /// Setting Pipe to null also creates and starts a new BinaryMessageSender on a null pipe,
-        /// and the previous sender is not stopped here.
+        /// Setting Pipe to null stops the previous sender and creates and starts a new
+        /// BinaryMessageSender on a null pipe.
         /// </summary>
         internal void Release()
         {
             _clientApps.Clear();
+            HasLocalAccess = false;
+            ClientInfo = default(ClientInfo);
+            CurrentApp = null;
+            CurrentAppId = 0;
+            ClientId = 0;
+            SessionId = 0;
+            LastBuffer = null;
             Pipe = null;
             _descriptors.Add(this);
         }
@@ -229,6 +236,7 @@ namespace Pelredex.Subcore
             set
             {
                 _pipe = value;
+                Sender?.Stop();
                 Sender = new BinaryMessageSender(_pipe);
                 Sender.ClientId = ClientId;
                 Sender.Start();
@@ -496,7 +504,8 @@ namespace Pelredex.Subcore
             res._callbacks = callbacks.ToList();
             res._mills = mills;
             // One-shot timer: a period of -1 means it fires once, and Reschedule arms it again.
-            res._timer = new System.Threading.Timer(res.CallBack, null, mills, -1);
+            res._timer = new System.Threading.Timer(res.CallBack, null, System.Threading.Timeout.Infinite, -1);
+            res._timer.Change(mills, -1);
             return res;
         }
         private void CallBack(Object obj)
