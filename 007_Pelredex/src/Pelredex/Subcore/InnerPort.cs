@@ -171,6 +171,8 @@ namespace Pelredex.Subcore
 			catch (Exception ex)
 			{
 				Trace(connectionId, "Exception: " + ex.ToString());
+				_service.TcpClose(_port, connectionId);
+				pipe.Close();
 			}
 		}
 
