@@ -11,6 +11,7 @@ namespace Pelredex.Subcore
         /// </summary>
         private bool _sendSuccess = false;
         private byte[] _receivedBuffer = null;
+        private int _receivedOffset = 0;
         private int _sendingFlag = 0;
         private int _recievingFlag = 0;
         /// <summary>
@@ -39,7 +40,8 @@ namespace Pelredex.Subcore
         [System.Security.SecuritySafeCritical]
         public void Close()
         {
-            (GetLifetimeService() as System.Runtime.Remoting.Lifetime.ILease).Unregister(PelredexSponsor.SharedSponsor);
+            var lease = GetLifetimeService() as System.Runtime.Remoting.Lifetime.ILease;
+            if (lease != null) lease.Unregister(PelredexSponsor.SharedSponsor);
             try
             {
                 _port.Close();
@@ -117,8 +119,9 @@ namespace Pelredex.Subcore
                 }
                 if (System.Threading.Interlocked.Exchange(ref _recievingFlag, 1) == 0)
                 {
-                    // Received(IntPtr, int) copies into this buffer at index 0, ignoring offset.
+                    // Received(IntPtr, int) copies into this buffer starting at offset.
                     _receivedBuffer = buffer;
+                    _receivedOffset = offset;
                     _port.Recieve(count);
                     await _recieveTask;
                     _recieveTask = new Task(SoftThread.NothingAction);
@@ -157,7 +160,7 @@ namespace Pelredex.Subcore
         internal void Received(IntPtr ptr, int count)
         {
             // Valid only while a Recieve is pending, because _receivedBuffer is null otherwise.
-            System.Runtime.InteropServices.Marshal.Copy(ptr, _receivedBuffer, 0, count);
+            System.Runtime.InteropServices.Marshal.Copy(ptr, _receivedBuffer, _receivedOffset, count);
             _recievedCount = count;
             _recieveTask.Start();
         }
