@@ -52,8 +52,8 @@ namespace Pelredex.Subcore
         }
 
         /// <summary>
-        /// async void, so any exception other than an AggregateException thrown from Main is not
-        /// caught here, and _terminatedTask is then never started.
+        /// async void, so any exception thrown from Main is caught here, and _terminatedTask is
+        /// always started.
         /// </summary>
         async void Run()
         {
@@ -61,7 +61,7 @@ namespace Pelredex.Subcore
             {
                 await Main();
             }
-            catch (AggregateException) { }
+            catch (Exception) { }
             // Starting the empty task completes Join; a second start on the same task would throw.
             _terminatedTask.Start();
             return;
