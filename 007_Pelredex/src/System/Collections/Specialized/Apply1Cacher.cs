@@ -21,12 +21,15 @@ namespace System.Collections.Specialized
         public TResult Get(TArg a)
         {
             TResult r;
-            if (!_cache.TryGetValue(a, out r)) {
+            var cache = _cache;
+            bool found;
+            lock (cache) { found = cache.TryGetValue(a, out r); }
+            if (!found) {
                 r = _f(a);
-                lock (_cache) {
+                lock (cache) {
                     TResult r2;
-                    if (!_cache.TryGetValue(a, out r2)) {
-                        _cache[a] = r;
+                    if (!cache.TryGetValue(a, out r2)) {
+                        cache[a] = r;
                     } else {
                         r = r2;
                     }
