@@ -54,7 +54,8 @@ namespace Pelredex.TorlaVo.Helper
                     GoToFile(item);
                     
                     // Relies on GoToFile having made the matching file the active document.
-                    TextSelection ts = dte.ActiveDocument.Selection as TextSelection;
+                    TextSelection ts = dte.ActiveDocument == null ? null : dte.ActiveDocument.Selection as TextSelection;
+                    if (ts == null) continue;
                     ts.StartOfDocument();
 
                     // Scans from the top of the document and collapses each section from its start
