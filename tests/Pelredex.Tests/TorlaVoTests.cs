@@ -155,6 +155,9 @@ namespace Pelredex.Tests
             model.CustomComponents.Add(dispatcher);
             model.CustomComponents.Add(dbService);
 
+            // A Dispatcher's name is looked up through the library helper, which gives a name that is
+            // no library file back as it is; the helper is not installed here, so its answer is cached.
+            LibInfo.DictNameLib["Dispatcher0"] = "Dispatcher0";
             var provider = new CustomNameProvider();
             provider.SetUniqueName(application);
             provider.SetUniqueName(dispatcher);

@@ -53,7 +53,7 @@ namespace Pelredex.TorlaVo.Helper
             var fils = diDir.GetFiles();
             names =
                 fils.Select(fileInfo => fileInfo.ToString()).Where(
-                    fileInfo => GetLibName(diDir + fileInfo) != null).ToList();
+                    fileInfo => !string.IsNullOrWhiteSpace(GetLibName(diDir + fileInfo))).ToList();
             // The shared map is rebuilt on each call, so it only reflects the files found by the
             // latest listing.
             LibEnumeration.UniqLibName.Clear();
@@ -114,9 +114,9 @@ namespace Pelredex.TorlaVo.Helper
             }
             catch (Exception ex)
             {
-                // A start failure returns the exception message, which callers treat as a non-null
-                // library name.
-                return ex.Message;
+                // A start failure returns null, so callers do not treat it as a library name.
+                Debug.WriteLine(ex.Message);
+                return null;
             }
         }
 
