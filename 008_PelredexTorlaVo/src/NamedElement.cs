@@ -157,7 +157,7 @@ namespace Pelredex.TorlaVo
 
 				var dispatcher = element as Pelredex.TorlaVo.Dispatcher;
 				var dbService = element as Pelredex.TorlaVo.DBService;
-				if (dispatcher == null || dbService == null)
+				if (dispatcher == null && dbService == null)
 				{
 					if (!string.IsNullOrEmpty(newValue))
 					{
