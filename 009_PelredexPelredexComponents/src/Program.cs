@@ -34,7 +34,7 @@ namespace Pelredex.PelredexComponents
                 Console.Write(Helper.GetLibName(args[0]));
 
             if (paramsList[0] == "GetApiName")
-                Console.Write(Helper.GetApiName(args[0],  paramsList[1]));
+                Console.Write(Helper.GetApiName(args[0],  paramsList.Length > 1 ? paramsList[1] : string.Empty));
 
             if (paramsList[0] == "GetLibNamespace")
                 Console.Write(Helper.GetLibNamespace(args[0]));

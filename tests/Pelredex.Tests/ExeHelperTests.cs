@@ -41,6 +41,7 @@ namespace Pelredex.Tests
             Assert.Equal("ServiceAuthAPI", Helper(Dll("Authentification.dll"), "GetApiName&ServiceOnly"));
             Assert.Equal("AdminClientAuthAPI", Helper(Dll("Authentification.dll"), "GetApiName&ClientOnly"));
             Assert.Equal("DBAPI<Label12>", Helper(Dll("DBService.dll"), "GetApiName&UApps"));
+            Assert.Equal("DBAPI<Label12>", Helper(Dll("DBService.dll"), "GetApiName"));
         }
 
         [Fact]
