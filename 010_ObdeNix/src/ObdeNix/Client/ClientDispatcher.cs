@@ -721,7 +721,7 @@ namespace ObdeNix.Client
       if (_networkDispatcher.IsConnected)
       {
         // if we are connected then force layout update
-        if (UIMode == PelredexUIMode.NativeBasic)
+        if (UIMode == PelredexUIMode.NativeBasic && _currentScreen != null)
         {
           // Control values are captured before redraw because redrawing creates new control
           // objects. They are then written back into the rebuilt dictionary.
@@ -917,7 +917,10 @@ namespace ObdeNix.Client
         // redraw.
         sessionData = GetSessionData();
         // remove coordinates, focused control and control mode from current data
-        sessionData = sessionData.GetSubdata(7u, sessionData.Count - 7u);
+        if (_currentPic != null)
+        {
+          sessionData = sessionData.GetSubdata(7u, sessionData.Count - 7u);
+        }
       }
 
       if (pic.IsNew)
