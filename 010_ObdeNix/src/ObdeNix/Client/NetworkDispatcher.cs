@@ -105,6 +105,7 @@ namespace ObdeNix.Client
                 return;
             }
 
+            Task ownWrite = null;
             try
             {
                 NetworkStream networkStream = _tcpClient.GetStream();
@@ -113,7 +114,7 @@ namespace ObdeNix.Client
 
                 Console.WriteLine("Start write: " + data.Count);
 
-                _writeTask = data.WriteToStreamAsync(networkStream);
+                ownWrite = _writeTask = data.WriteToStreamAsync(networkStream);
                 await _writeTask;
 
                 Console.WriteLine("Stop write");
@@ -129,7 +130,8 @@ namespace ObdeNix.Client
             }
             finally
             {
-                _writeTask = null;
+                if (_writeTask == ownWrite)
+                    _writeTask = null;
             }
         }
 
@@ -140,7 +142,7 @@ namespace ObdeNix.Client
                 // The client is captured before waiting, so the instance that gets closed is the
                 // one in use when the call was made.
                 var client = _tcpClient;
-                while (_writeTask != null) await _writeTask;
+                while (_writeTask != null && !_writeTask.IsCompleted) await _writeTask;
                 client.Close();
             }
             catch
