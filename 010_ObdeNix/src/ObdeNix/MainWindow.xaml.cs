@@ -43,6 +43,7 @@ namespace ObdeNix {
         private const int _KeyPressDelay = 3000000;
         private bool _textFieldEdited = false;
         private PushServer _pushServer = null;
+        private bool _pipeCommandAccepting = false;
         private DependencyProperty ccSelectedIndexProperty = DependencyProperty.Register("SelectedIndex", typeof(int), typeof(ContentControl));
 
         public PelredexLocationTracker LocationTracker { get; set; }
@@ -223,7 +224,10 @@ namespace ObdeNix {
                                     cw.SelectedServer = this._selectedServer;
                                 }
                             }
-                            this.AcceptPipeCommand();
+                            if (!_pipeCommandAccepting) {
+                                _pipeCommandAccepting = true;
+                                this.AcceptPipeCommand();
+                            }
                         }
                     }
                 } else if (arg == "-pushserver") {
