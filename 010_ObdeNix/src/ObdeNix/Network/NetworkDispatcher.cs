@@ -57,6 +57,8 @@ namespace ObdeNix.Network
                         // itself. Only the first count bytes are valid.
                         byte[] data = new byte[1024];
                         var count = await _networkStream.ReadAsync(data, 0, 1024);
+                        if (count == 0)
+                            break;
                         OnRecieveData(data, count);
                     }
                 }
@@ -89,12 +91,22 @@ namespace ObdeNix.Network
                 while (_writeTask != null)
                     await _writeTask;
                 _writeTask = data.WriteToStreamAsync(ns);
-                await _writeTask;
-                _writeTask = null;
+                try
+                {
+                    await _writeTask;
+                }
+                finally
+                {
+                    _writeTask = null;
+                }
             }
             catch (ObjectDisposedException)
             {
                 Console.WriteLine("Write closed");
+            }
+            catch (Exception e)
+            {
+                OnException(e);
             }
         }
 
