@@ -332,7 +332,7 @@ namespace ObdeNix.PelredexObjects.Basic
                     args.BufferBaseX = BufferBaseX;
                     args.BufferBaseY = BufferBaseY;
                     args.PicId = PicId;
-                    args.BlockOrigin = new PelredexPoint(BufferBaseX + blockOriginX - 1, BufferBaseY + blockOriginY - topCount);
+                    args.BlockOrigin = new PelredexPoint(BufferBaseX + blockOriginX - leftCount, BufferBaseY + blockOriginY - topCount);
                     args.BlockSize = new PelredexSize(leftCount, blockHeight + topCount + bottomCount);
                     _dispatcher.OnBlockRequest(this, args);
                 }
@@ -354,7 +354,7 @@ namespace ObdeNix.PelredexObjects.Basic
                     args.BufferBaseX = BufferBaseX;
                     args.BufferBaseY = BufferBaseY;
                     args.PicId = PicId;
-                    args.BlockOrigin = new PelredexPoint(BufferBaseX + blockOriginX, BufferBaseY + blockOriginY - 1);
+                    args.BlockOrigin = new PelredexPoint(BufferBaseX + blockOriginX, BufferBaseY + blockOriginY - topCount);
                     args.BlockSize = new PelredexSize(blockWidth, topCount);
                     _dispatcher.OnBlockRequest(this, args);
                 }
