@@ -169,8 +169,8 @@ namespace ObdeNix.PelredexObjects.NativeBasic
             }
 
             //// positioning in the scaled space
-            Canvas.SetLeft(image, Padding.Left + paddingLeft);
-            Canvas.SetTop(image, Padding.Top + paddingTop);
+            Canvas.SetLeft(image, (_scale == 0 ? Padding.Left : Padding.Left / _scale) + paddingLeft);
+            Canvas.SetTop(image, (_scale == 0 ? Padding.Top : Padding.Top / _scale) + paddingTop);
         }
     }
 }
