@@ -148,7 +148,9 @@ namespace ObdeNix.PelredexObjects.NativeBasic
                 listBox.ScrollIntoView(listBox.Items.GetItemAt(InitialFocus - 1));
                 this.selectedRow = InitialFocus;
                 if (!ClickableFlag) {
+                    bool wasSelected = this._selected;
                     listBox.SelectedIndex = InitialFocus - 1;
+                    this._selected = wasSelected;
                 }
             }
         }
@@ -393,7 +395,9 @@ namespace ObdeNix.PelredexObjects.NativeBasic
                 listBox.ScrollIntoView(listBox.Items.GetItemAt(position - 1));
 
                 if (ClickableFlag) {
+                    listBox.SelectionChanged -= listBox_SelectionChanged;
                     listBox.SelectedIndex = position - 1;
+                    listBox.SelectionChanged += listBox_SelectionChanged;
                 }
                 this.selectedRow = position;
             }
