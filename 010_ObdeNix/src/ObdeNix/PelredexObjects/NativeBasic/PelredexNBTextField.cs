@@ -277,7 +277,10 @@ namespace ObdeNix.PelredexObjects.NativeBasic
 
         void _textField_KeyDown(object sender, KeyEventArgs e)
         {
-            System.Console.WriteLine(e.Key);
+            if (this.InputMode != PelredexInputMode.SecureNumeric)
+            {
+                System.Console.WriteLine(e.Key);
+            }
             // In numeric modes, digits and Return pass only while Shift is up, and Shift itself is
             // tracked. Every other key, including Backspace and the arrow keys, is swallowed.
             if (this.InputMode == PelredexInputMode.Numeric || this.InputMode == PelredexInputMode.SecureNumeric)
