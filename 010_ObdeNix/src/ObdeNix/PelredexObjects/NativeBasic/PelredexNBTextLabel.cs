@@ -140,7 +140,7 @@ namespace ObdeNix.PelredexObjects.NativeBasic
         public PelredexSize Measure(PelredexSize size)
         {
             FormattedText formattedText = new FormattedText(
-                this.Text,
+                this.Text ?? string.Empty,
                 System.Globalization.CultureInfo.CurrentCulture,
                 FlowDirection.LeftToRight,
                 new Typeface(_textBlock.FontFamily, _textBlock.FontStyle, _textBlock.FontWeight, _textBlock.FontStretch),
