@@ -32,9 +32,9 @@ namespace ObdeNix {
         protected override void OnClosing(CancelEventArgs e) {
             base.OnClosing(e);
             if (answer) {
-                OnYes();
+                OnYes?.Invoke();
             } else {
-                OnNo();
+                OnNo?.Invoke();
             }
         }
 
