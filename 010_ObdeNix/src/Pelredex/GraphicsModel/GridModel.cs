@@ -189,7 +189,7 @@ namespace Pelredex.GraphicsModel
             }
             // When num is 0 this divides by zero, but no column is respect, so the result is never
             // assigned.
-            var avail = avWidth / num;
+            var avail = System.Math.Max(0.0, avWidth / num);
             for (int i = 0; i < NumberOfColumns; i += 1)
             {
                 if (colRespect[i])
@@ -221,7 +221,7 @@ namespace Pelredex.GraphicsModel
                     }
                 }
             }
-            avail = avHeight / num;
+            avail = System.Math.Max(0.0, avHeight / num);
             for (int i = 0; i < NumberOfRows; i += 1)
             {
                 if (rowRespect[i])
