@@ -93,7 +93,7 @@ namespace Pelredex.GraphicsModel
                     foreach(var c in _children)
                     {
                         if(c.VerticalSizeComputing != PelredexSizeComputing.FillParent)
-                            vs += c.MeasuredSize.Height;
+                            vs += c.Margin.Top + c.MeasuredSize.Height + c.Margin.Bottom;
                     }
                     vs += Padding.Top + Padding.Bottom;
                 }
@@ -153,7 +153,7 @@ namespace Pelredex.GraphicsModel
                     foreach(var c in _children)
                     {
                         if(c.HorizontalSizeComputing != PelredexSizeComputing.FillParent)
-                            hs += c.MeasuredSize.Width;
+                            hs += c.Margin.Left + c.MeasuredSize.Width + c.Margin.Right;
                     }
                     hs += Padding.Left + Padding.Right;
                 }
@@ -174,7 +174,7 @@ namespace Pelredex.GraphicsModel
         {
             double hs = MeasuredSize.Width - Padding.Left - Padding.Right;
             double vs = MeasuredSize.Height - Padding.Top - Padding.Bottom;
-            double dz0, dz1;
+            double dz0, dz1, z = 0;
 
             if(Orientation == PelredexOrientation.Vertical)
             {
@@ -198,9 +198,10 @@ namespace Pelredex.GraphicsModel
                         break;
                     }
                     
-                    // Only the cross axis is offset; no running offset along the list axis is
-                    // added here.
-                    c.Position = new PelredexPoint(c.Margin.Left + dz0, c.Margin.Top);
+                    // The cross axis is offset by alignment; a running offset is added along the
+                    // list axis.
+                    c.Position = new PelredexPoint(c.Margin.Left + dz0, z + c.Margin.Top);
+                    z += c.Margin.Top + c.MeasuredSize.Height + c.Margin.Bottom;
                 }
             }
             else
@@ -221,7 +222,8 @@ namespace Pelredex.GraphicsModel
                         break;
                     }
 
-                    c.Position = new PelredexPoint(c.Margin.Left, c.Margin.Top + dz1);
+                    c.Position = new PelredexPoint(z + c.Margin.Left, c.Margin.Top + dz1);
+                    z += c.Margin.Left + c.MeasuredSize.Width + c.Margin.Right;
                 }
             }
         }
