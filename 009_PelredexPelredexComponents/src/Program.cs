@@ -63,9 +63,9 @@ namespace Pelredex.PelredexComponents
             public static DTE2 GetCurrent(int procId)
             {
                 // The entry has the form "!VisualStudio.DTE.<version>:<pid>"; with version "16.0"
-                // and pid 1234 it reads "!VisualStudio.DTE.16.0:1234". It must match the display
-                // name exactly.
-                string entry = string.Format("!{0}:{1}", "VisualStudio.DTE" + "." + GetVsVersion(), procId);
+                // and pid 1234 it reads "!VisualStudio.DTE.16.0:1234". Any version is accepted,
+                // so only the process id has to match.
+                string entry = string.Format(":{0}", procId);
                 
                 IRunningObjectTable rot;
                 GetRunningObjectTable(0, out rot);
@@ -82,7 +82,7 @@ namespace Pelredex.PelredexComponents
                     string displayName;
                     moniker[0].GetDisplayName(bindCtx, null, out displayName);
 
-                    if (displayName == entry)
+                    if (displayName.StartsWith("!VisualStudio.DTE.") && displayName.EndsWith(entry))
                     {
                         object comObject;
                         rot.GetObject(moniker[0], out comObject);
