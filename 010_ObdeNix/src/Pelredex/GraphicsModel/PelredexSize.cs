@@ -46,9 +46,8 @@ namespace Pelredex.GraphicsModel
         [DebuggerStepThrough]
         public override int GetHashCode()
         {
-            // Sizes within tolerance but with differing bits can hash differently, so hashing may
-            // disagree with ==.
-            return Width.GetHashCode() ^ Height.GetHashCode();
+            // Equality uses a tolerance, so sizes that compare equal must share one hash value.
+            return 0;
         }
 
         [DebuggerStepThrough]
