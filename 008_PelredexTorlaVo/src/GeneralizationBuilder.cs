@@ -90,15 +90,15 @@ namespace Pelredex.TorlaVo
 			{
 				if (candidateTarget is CustomComponent)
 				{
-					CustomComponent minorCustomComponent = (CustomComponent)candidateSource;
-					CustomComponent superCustomComponent = (CustomComponent)candidateTarget;
+					CustomComponent superCustomComponent = (CustomComponent)candidateSource;
+					CustomComponent minorCustomComponent = (CustomComponent)candidateTarget;
 					// The check is made on the target component: if a generalization already leads
 					// from it to a superclass, this link is refused, so the result depends on the
 					// target's own existing link and not the source's.
-					if (superCustomComponent == null || Generalization.GetLinkToSuperclass(superCustomComponent) != null)
+					if (minorCustomComponent == null || Generalization.GetLinkToSuperclass(minorCustomComponent) != null)
 						return false;
 					// Refuses a second generalization between the same pair of components.
-					if (superCustomComponent == null || minorCustomComponent == null || Generalization.GetLinks(minorCustomComponent, superCustomComponent).Count > 0)
+					if (minorCustomComponent == null || superCustomComponent == null || Generalization.GetLinks(superCustomComponent, minorCustomComponent).Count > 0)
 						return false;
 					return true;
 				}
@@ -139,11 +139,11 @@ namespace Pelredex.TorlaVo
 				{
 					if (target is CustomComponent)
 					{
-						CustomComponent minorCustomComponent = (CustomComponent)source;
-						CustomComponent superCustomComponent = (CustomComponent)target;
-						// The source becomes the subclass end and the target the superclass end of
+						CustomComponent superCustomComponent = (CustomComponent)source;
+						CustomComponent minorCustomComponent = (CustomComponent)target;
+						// The source becomes the superclass end and the target the subclass end of
 						// the new link.
-						ElementLink link = new Generalization(minorCustomComponent, superCustomComponent);
+						ElementLink link = new Generalization(superCustomComponent, minorCustomComponent);
 						if (DomainClassInfo.HasNameProperty(link))
 						{
 							DomainClassInfo.SetUniqueName(link);
