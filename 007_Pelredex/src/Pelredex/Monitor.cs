@@ -759,9 +759,7 @@ namespace Pelredex
 			    else
 			        sandbox.ShortReloadingCount = 0;
 
-                Task.Factory.StartNew(() =>
-					this.UnloadSandbox(sandbox)
-				).Wait();
+				this.UnloadSandbox(sandbox);
 
 				if(sandbox.ShortReloadingCount >= 5)
 				{
