@@ -243,7 +243,7 @@ namespace Pelredex.Authentification.DBManagers
                 }
                 user = GetUser(UserDBId[TokenUserId[msg.token.StrToken]]);
             }
-            if (msg.userId != -1)
+            else if (msg.userId != -1)
             {
                 if (!UserDBId.ContainsKey(msg.userId))
                 {
@@ -252,7 +252,7 @@ namespace Pelredex.Authentification.DBManagers
                 }
                 user = GetUser(UserDBId[msg.userId]);
             }
-            if (!msg.userName.IsNullOrEmpty())
+            else if (!msg.userName.IsNullOrEmpty())
             {
                 if (!UserNameUserId.ContainsKey(msg.userName) || !UserDBId.ContainsKey(UserNameUserId[msg.userName]))
                 {
@@ -261,7 +261,7 @@ namespace Pelredex.Authentification.DBManagers
                 }
                 user = GetUser(UserDBId[UserNameUserId[msg.userName]]);
             }
-            if (msg.clientId != 0)
+            else if (msg.clientId != 0)
             {
                 if (!ClientUser.ContainsKey(msg.clientId) || !UserDBId.ContainsKey(ClientUser[msg.clientId]))
                 {
@@ -405,7 +405,7 @@ namespace Pelredex.Authentification.DBManagers
                     return;
                 }
             }
-            if (msg.userId != -1)
+            else if (msg.userId != -1)
             {
                 if (!UserDBId.ContainsKey(msg.userId))
                 {
@@ -418,7 +418,7 @@ namespace Pelredex.Authentification.DBManagers
                     return;
                 }
             }
-            if (!msg.userName.IsNullOrEmpty())
+            else if (!msg.userName.IsNullOrEmpty())
             {
                 if (!UserNameUserId.ContainsKey(msg.userName) || !UserDBId.ContainsKey(UserNameUserId[msg.userName]))
                 {

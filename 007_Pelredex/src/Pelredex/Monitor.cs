@@ -885,7 +885,7 @@ namespace Pelredex
 
 			SocketPermission socketPermission = new SocketPermission(PermissionState.Unrestricted);
 
-			RegistryPermission registryPermission = new RegistryPermission(PermissionState.Unrestricted);
+			RegistryPermission registryPermission = new RegistryPermission(PermissionState.None);
 
 			permissions.AddPermission(registryPermission);
 			permissions.AddPermission(fileIOPermission);
